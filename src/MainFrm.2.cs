@@ -53,7 +53,7 @@ namespace MiviVio
             // The progress bar takes the window width minus 518 pixels, so a 1000-pixel window
             // gives a 482-pixel bar.
             this.timeProgress.Width = this.Width - 518;
-            this.dSkinTabBar1.Height = this.Width - 102;
+            this.dSkinTabBar1.Height = this.Height - 102;
         }
         public static void AddLog(string str)
         {
@@ -738,7 +738,7 @@ namespace MiviVio
             }
             ControlThreadSafe(this.myLrcPanel, delegate
             {
-                this.myLrcPanel.LoadLrc(sr, link);
+                ShowPlayResult(sr, link);
             });
         }
         /// <summary>

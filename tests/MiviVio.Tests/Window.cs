@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MiviVio.Tests
+{
+    /// <summary>
+    /// Runs a MainFrm on its own UI thread, as Program.Main does, and lets a test act on it there.
+    /// Message boxes are closed as they open and their texts kept in Messages.
+    /// </summary>
+    internal sealed class Window : IDisposable
+    {
+        private const BindingFlags All = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        public static readonly List<string> Messages = new List<string>();
+        private readonly Thread _ui;
+        private readonly System.Threading.Timer _closer;
+        public readonly MainFrm Form;
+
+        public Window(Action<Properties.Settings> settings = null)
+        {
+            Properties.Settings.Default.Reset();
+            Properties.Settings.Default.DownBase = "Music";
+            Properties.Settings.Default.UpdateSetting = false;
+            if (settings != null) settings(Properties.Settings.Default);
+            Properties.Settings.Default.Save();
+            lock (Messages) Messages.Clear();
+            MainFrm form = null;
+            var shown = new ManualResetEvent(false);
+            _ui = new Thread(() =>
+            {
+                form = new MainFrm();
+                form.Shown += delegate { shown.Set(); };
+                Application.Run(form);
+            });
+            _ui.SetApartmentState(ApartmentState.STA);
+            _ui.Start();
+            _closer = new System.Threading.Timer(_ => CloseMessageBoxes(), null, 100, 100);
+            Assert.True(shown.WaitOne(20000), "the main window did not open");
+            Form = form;
+        }
+
+        private static void CloseMessageBoxes()
+        {
+            foreach (var box in Application.OpenForms.Cast<Form>().ToList().Where(f => f.GetType().Name.Contains("MessageBox")))
+            {
+                var text = box.GetType().GetField("msgbox_text", All);
+                lock (Messages) Messages.Add(text == null ? box.Text : (string)text.GetValue(box));
+                box.BeginInvoke(new MethodInvoker(box.Close));
+            }
+        }
+
+        public static string[] MessagesSeen
+        {
+            get { lock (Messages) return Messages.ToArray(); }
+        }
+
+        public T Ui<T>(Func<T> f)
+        {
+            return (T)Form.Invoke(f);
+        }
+
+        public void Ui(Action a)
+        {
+            Form.Invoke(a);
+        }
+
+        public T Get<T>(string field)
+        {
+            return Ui(() => (T)typeof(MainFrm).GetField(field, All).GetValue(Form));
+        }
+
+        public void Set(string field, object value)
+        {
+            Ui(() => typeof(MainFrm).GetField(field, All).SetValue(Form, value));
+        }
+
+        public object Call(string method, params object[] args)
+        {
+            return Ui(() => typeof(MainFrm).GetMethod(method, All).Invoke(Form, args));
+        }
+
+        /// <summary>Raises a control's event through its protected On... method, as a user's action would.</summary>
+        public void Raise(object control, string onMethod, params object[] args)
+        {
+            Ui(() => control.GetType().GetMethods(All).First(m => m.Name == onMethod && m.GetParameters().Length == args.Length).Invoke(control, args));
+        }
+
+        public void WaitFor(Func<bool> condition, int seconds = 15)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!Ui(condition))
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting");
+                Thread.Sleep(100);
+            }
+        }
+
+        public void Dispose()
+        {
+            Ui(() => Form.Close());
+            _ui.Join(10000);
+            _closer.Dispose();
+        }
+    }
+}
