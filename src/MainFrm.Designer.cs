@@ -283,7 +283,8 @@ namespace MiviVio
             Column5 = new DataGridViewTextBoxColumn { HeaderText = "音轨", FillWeight = 40 };
             Column6 = new DataGridViewTextBoxColumn { HeaderText = "码率", FillWeight = 50 };
             mySearchGrid = NewGrid(Column1, Column2, Column3, Column4, Column5, Column6);
-            mySearchGrid.CellContentDoubleClick += new DataGridViewCellEventHandler(mySearchGrid_CellContentDoubleClick);
+            // Mono never raises CellContentDoubleClick, so a double-click anywhere on the cell plays.
+            mySearchGrid.CellDoubleClick += new DataGridViewCellEventHandler(mySearchGrid_CellContentDoubleClick);
             mySearchGrid.MouseDown += new MouseEventHandler(mySearchGrid_MouseDown);
             controlHost3 = new ControlHost { Dock = DockStyle.Fill };
             controlHost3.Controls.Add(mySearchGrid);
@@ -424,7 +425,7 @@ namespace MiviVio
             btnPlay.MouseClick += new DSkin.DuiMouseEventHandler(btnPlay_MouseClick);
             btnNext = NewDuiButton("下一首", 176, 16, 55);
             btnNext.MouseClick += new DSkin.DuiMouseEventHandler(btnNext_MouseClick);
-            timeProgress = new DSkinTrackBar { Location = new Point(240, 4), Size = new Size(498, 30), AutoSize = false, Maximum = 1000, TickStyle = TickStyle.None };
+            timeProgress = new DSkinTrackBar { AutoSize = false, Location = new Point(240, 4), Size = new Size(498, 30), Maximum = 1000, TickStyle = TickStyle.None };
             timeProgress.MouseDown += new MouseEventHandler(timeProgress_MouseDown);
             timeProgress.MouseMove += new MouseEventHandler(timeProgress_MouseMove);
             timeProgress.MouseUp += new MouseEventHandler(timeProgress_MouseUp);
@@ -437,7 +438,7 @@ namespace MiviVio
             btnVolume = NewDuiButton("静音", 880, 16, 45);
             btnVolume.NormalImage = Resources.sound;
             btnVolume.MouseClick += new DSkin.DuiMouseEventHandler(btnVolume_MouseClick);
-            panelVolume = new DSkinTrackBar { Location = new Point(928, 16), Size = new Size(68, 28), AutoSize = false, Maximum = 100, TickStyle = TickStyle.None, Anchor = AnchorStyles.Top | AnchorStyles.Right };
+            panelVolume = new DSkinTrackBar { AutoSize = false, Location = new Point(928, 16), Size = new Size(68, 28), Maximum = 100, TickStyle = TickStyle.None, Anchor = AnchorStyles.Top | AnchorStyles.Right };
             panelVolume.ValueChanged += new EventHandler(panelVolume_ValueChanged);
             panelBtm.Controls.AddRange(new Control[] { picSong, btnPriv, btnPlay, btnNext, timeProgress, labSongName, labTime, labPlayMode, btnChangeMode, btnVolume, panelVolume });
 

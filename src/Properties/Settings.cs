@@ -13,6 +13,19 @@ namespace MiviVio.Properties
             get { return DefaultInstance; }
         }
 
+        /// <summary>
+        /// Mono's settings provider writes an empty value for every setting not assigned since
+        /// loading, so each one is assigned its own value before saving.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsProperty property in Properties)
+            {
+                this[property.Name] = this[property.Name];
+            }
+            base.Save();
+        }
+
         [UserScopedSetting, DefaultSettingValue("2000-01-01")]
         public DateTime LastCheck { get { return (DateTime)this["LastCheck"]; } set { this["LastCheck"] = value; } }
 

@@ -22,11 +22,22 @@ namespace MiviVio.Tests
         private readonly System.Threading.Timer _closer;
         public readonly MainFrm Form;
 
-        public Window(Action<Properties.Settings> settings = null)
+        static Window()
         {
-            Properties.Settings.Default.Reset();
-            Properties.Settings.Default.DownBase = "Music";
-            Properties.Settings.Default.UpdateSetting = false;
+            // The music server stand-in answers the Address host, and, as a proxy, the fixed host of id look-ups.
+            MusicServer.MusicServer.Start(18931, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:18931");
+        }
+
+        /// <summary>Opens the window on fresh settings, or, with reset false, on those the last window saved.</summary>
+        public Window(Action<Properties.Settings> settings = null, bool reset = true)
+        {
+            if (reset)
+            {
+                Properties.Settings.Default.Reset();
+                Properties.Settings.Default.DownBase = "Music";
+                Properties.Settings.Default.UpdateSetting = false;
+            }
             if (settings != null) settings(Properties.Settings.Default);
             Properties.Settings.Default.Save();
             lock (Messages) Messages.Clear();
@@ -89,6 +100,31 @@ namespace MiviVio.Tests
         public void Raise(object control, string onMethod, params object[] args)
         {
             Ui(() => control.GetType().GetMethods(All).First(m => m.Name == onMethod && m.GetParameters().Length == args.Length).Invoke(control, args));
+        }
+
+        /// <summary>The rows of a grid, each as its cells joined by "|".</summary>
+        public string[] Rows(string grid)
+        {
+            var g = Get<DataGridView>(grid);
+            return Ui(() => g.Rows.Cast<DataGridViewRow>().Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))).ToArray());
+        }
+
+        public void Click(string menuItem)
+        {
+            // A user's click raises the item's Click and its menu's ItemClicked.
+            var item = Get<ToolStripMenuItem>(menuItem);
+            Ui(() => item.PerformClick());
+            Raise(item.Owner, "OnItemClicked", new ToolStripItemClickedEventArgs(item));
+        }
+
+        public void SelectRow(string grid, int index)
+        {
+            var g = Get<DataGridView>(grid);
+            Ui(() =>
+            {
+                g.ClearSelection();
+                g.Rows[index].Selected = true;
+            });
         }
 
         public void WaitFor(Func<bool> condition, int seconds = 15)
