@@ -416,7 +416,8 @@ namespace MiviVio
 
             // Player bar. With blank art the buttons also carry a short text.
             panelBtm = new DSkinBaseControl { Dock = DockStyle.Bottom, Size = new Size(1000, 60) };
-            picSong = new PictureBox { Location = new Point(5, 5), Size = new Size(50, 50), SizeMode = PictureBoxSizeMode.Zoom, Cursor = Cursors.Hand };
+            // Loaded at once: Mono's PictureBox fails when a new cover is asked for while the last one loads.
+            picSong = new PictureBox { Location = new Point(5, 5), Size = new Size(50, 50), SizeMode = PictureBoxSizeMode.Zoom, Cursor = Cursors.Hand, WaitOnLoad = true };
             picSong.Click += new EventHandler(picSong_Click);
             btnPriv = NewDuiButton("上一首", 60, 16, 55);
             btnPriv.MouseClick += new DSkin.DuiMouseEventHandler(btnPriv_MouseClick);

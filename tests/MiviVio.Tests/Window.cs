@@ -27,6 +27,20 @@ namespace MiviVio.Tests
             // The music server stand-in answers the Address host, and, as a proxy, the fixed host of id look-ups.
             MusicServer.MusicServer.Start(18931, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
             System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:18931");
+            // The browser and file manager stand-ins record what they are asked to open.
+            var root = new System.IO.DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!System.IO.Directory.Exists(System.IO.Path.Combine(root.FullName, "stubs", "bin"))) root = root.Parent;
+            Environment.SetEnvironmentVariable("PATH", System.IO.Path.Combine(root.FullName, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("MIVIVIO_OPENED", Opened);
+        }
+
+        public static readonly string Opened = System.IO.Path.GetTempFileName();
+
+        /// <summary>Waits for the stand-in to record a request to open something, and returns the line.</summary>
+        public string WaitOpened(string text)
+        {
+            WaitFor(() => System.IO.File.ReadAllText(Opened).Contains(text));
+            return System.IO.File.ReadAllLines(Opened).Last(l => l.Contains(text));
         }
 
         /// <summary>Opens the window on fresh settings, or, with reset false, on those the last window saved.</summary>
