@@ -540,6 +540,7 @@ namespace MiviVio
                             }
                             myDowngrid.Rows[index].Cells[1].Value = info.def_bytes_rate / 1024 + " KB/s";
                             myDowngrid.Rows[index].Cells[2].Value = "下载中";
+                            DownloadFailed(task, index);
                         });
                         break;
                     case Xl.DownTaskStatus.TscDownload:
@@ -578,7 +579,6 @@ namespace MiviVio
                                     // 5,500,000 bytes is shown as "5M".
                                     Xl.XL_QueryTaskInfoEx(ptr, downinfo);
 
-                                    _srList.Remove(data.SrResult);
                                     //下载历史
                                     myDownHistory.Rows.Add(
                                         DateTime.Now.ToString(),
@@ -586,8 +586,7 @@ namespace MiviVio
                                         downinfo.ulTotalsize < 1048576
                                             ? (downinfo.ulTotalsize / 1024) + "Kb"
                                             : (downinfo.ulTotalsize / 1048576) + "M",
-                                        Path.Combine(data.OriginalFolder,
-                                                     GetSongName(data.SrResult, data.TaskParam.szFilename)));
+                                        data.OriginalFolder);
                                     // The engine task is released and dropped from _list before
                                     // tagging; ChangeId3 works only from the captured TaskInfo on
                                     // a pool thread.

@@ -53,7 +53,7 @@ namespace MiviVio
                         {
                             invoker2 = delegate
                             {
-                                grid.Rows[index].Cells[9].Value = "用户暂停";
+                                SetDownloadPaused(index);
                             };
                         }
                         ControlThreadSafe(grid, invoker2);
@@ -76,9 +76,9 @@ namespace MiviVio
                         IntPtr taskIntPtr = info.TaskIntPtr;
                         Xl.DownTaskInfo dwDownTaskInfo = info.DwDownTaskInfo;
                         Xl.XL_QueryTaskInfoEx(taskIntPtr, dwDownTaskInfo);
-                        if (dwDownTaskInfo.stat == Xl.DownTaskStatus.TscPause)
+                        if (dwDownTaskInfo.stat == Xl.DownTaskStatus.TscPause && Xl.XL_StartTask(info.TaskIntPtr))
                         {
-                            Xl.XL_StartTask(info.TaskIntPtr);
+                            _downNum++;
                         }
                         info.UserPause = false;
                         DSkinDataGridView grid = this.myDowngrid;
@@ -86,7 +86,7 @@ namespace MiviVio
                         {
                             invoker2 = delegate
                             {
-                                grid.Rows[index].Cells[9].Value = "正在下载";
+                                SetDownloadReady(index);
                             };
                         }
                         ControlThreadSafe(grid, invoker2);
@@ -106,14 +106,20 @@ namespace MiviVio
                     TaskInfo info = _list[index];
                     if (info.TaskIntPtr != IntPtr.Zero)
                     {
+                        Xl.XL_QueryTaskInfoEx(info.TaskIntPtr, info.DwDownTaskInfo);
+                        if (info.DwDownTaskInfo.stat == Xl.DownTaskStatus.TscDownload)
+                        {
+                            _downNum--;
+                        }
                         Xl.XL_DeleteTask(info.TaskIntPtr);
                         Xl.XL_DelTempFile(info.TaskParam);
+                        _list.Remove(info);
                         DSkinDataGridView grid = this.myDowngrid;
                         if (invoker == null)
                         {
                             invoker = delegate
                             {
-                                grid.Rows.Remove(grid.Rows[index]);
+                                RemoveDownloadRow(index);
                             };
                         }
                         ControlThreadSafe(grid, invoker);

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -19,8 +20,8 @@ namespace MiviVio.Tests
             w.Ui(() => w.Get<DSkinDataGridView>("mySearchGrid").Rows.Clear());
             w.Ui(() => box.Text = word);
             w.Ui(() => w.Get<DSkinButton>("btnSearch").PerformClick());
-            w.WaitFor(() => w.Rows("mySearchGrid").Length > row && box.Enabled);
-            w.Raise(w.Get<DSkinDataGridView>("mySearchGrid"), "OnCellDoubleClick", new DataGridViewCellEventArgs(1, row));
+            w.WaitFor(() => w.Rows("mySearchGrid").Length > Math.Max(row, 0) && box.Enabled);
+            if (row >= 0) w.Raise(w.Get<DSkinDataGridView>("mySearchGrid"), "OnCellDoubleClick", new DataGridViewCellEventArgs(1, row));
         }
 
         private static string Playing(Window w)
