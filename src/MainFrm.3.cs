@@ -865,8 +865,9 @@ namespace MiviVio
             int type = 0;
             if (rdbColorUser.Checked)
             {
-                // During init the saved "R,G,B" color is restored instead of prompting.
-                if (_isInit)
+                // During init, and once the dialog has been shown, the saved "R,G,B" color is
+                // restored instead of prompting.
+                if (_isInit || _isShowed)
                 {
                     if (!string.IsNullOrEmpty(Settings.Default.UserColor))
                     {

@@ -151,6 +151,10 @@ namespace MiviVio
 
         private void chbEnableLrc_CheckedChanged(object sender, EventArgs e)
         {
+            if (_isInit)
+            {
+                return;
+            }
             Settings.Default.EnableLrc = chbEnableLrc.Checked;
             Settings.Default.LrcSpeed = (int)txtLrcNum.Value;
             Settings.Default.Save();
@@ -158,6 +162,10 @@ namespace MiviVio
 
         private void chbLrcAuto_CheckedChanged(object sender, EventArgs e)
         {
+            if (_isInit)
+            {
+                return;
+            }
             Settings.Default.LrcAuto = chbLrcAuto.Checked;
             Settings.Default.LrcTime = (float)txtLrcTime.Value;
             Settings.Default.Save();

@@ -485,8 +485,21 @@ namespace MiviVio
             return false;
         }
 
+        /// <summary>
+        /// Asks the Address server for the newest version and tells the user, on the UI thread,
+        /// when it is newer than this build.
+        /// </summary>
         private void CheckUpdate()
         {
+            string newest = CommonHelper.GetHtmlContent("http://" + SearchAction.Address + "/musicspy/version.aspx", System.Text.Encoding.UTF8);
+            Version version;
+            if (Version.TryParse((newest ?? "").Trim(), out version) && version > GetType().Assembly.GetName().Version)
+            {
+                BeginInvoke(new MethodInvoker(delegate
+                {
+                    MessageBox.Show("发现新版本 " + version + "，请到官网下载。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                }));
+            }
         }
 
         /// <summary>

@@ -55,6 +55,7 @@ namespace MiviVio.Tests
             if (settings != null) settings(Properties.Settings.Default);
             Properties.Settings.Default.Save();
             lock (Messages) Messages.Clear();
+            Answer = null;
             MainFrm form = null;
             var shown = new ManualResetEvent(false);
             _ui = new Thread(() =>
@@ -70,13 +71,22 @@ namespace MiviVio.Tests
             Form = form;
         }
 
+        /// <summary>Answers the next dialog other than a message box; left null, dialogs are cancelled.</summary>
+        public static Action<Form> Answer;
+
         private static void CloseMessageBoxes()
         {
-            foreach (var box in Application.OpenForms.Cast<Form>().ToList().Where(f => f.GetType().Name.Contains("MessageBox")))
+            foreach (var box in Application.OpenForms.Cast<Form>().ToList().Where(f => !(f is MainFrm) && f.Visible && f.Modal))
             {
                 var text = box.GetType().GetField("msgbox_text", All);
-                lock (Messages) Messages.Add(text == null ? box.Text : (string)text.GetValue(box));
-                box.BeginInvoke(new MethodInvoker(box.Close));
+                lock (Messages) Messages.Add(text == null ? box.GetType().Name : (string)text.GetValue(box));
+                var answer = text == null ? Answer : null;
+                Answer = null;
+                box.BeginInvoke(new MethodInvoker(() =>
+                {
+                    if (answer != null) answer(box);
+                    else box.Close();
+                }));
             }
         }
 
