@@ -152,6 +152,7 @@ namespace MiviVio.Tests
                     Assert.True(asked.Wait(5000));
                     Assert.Equal("http://api.musicsource.example/music/album/wy/501?format=json&sign=YOUR_SIGN", asked.Result.Request.RawUrl);
                     asked.Result.Response.Close();
+                    w.WaitFor(() => w.Rows("mySearchGrid").Length == 1 && w.Get<DSkinTextBox>("txtSearch").Enabled);
                 }
                 CommonHelper.UseProxy = false;
                 CommonHelper.ProxyPort = null;

@@ -163,6 +163,9 @@ namespace MiviVio.Tests
 
         public void Dispose()
         {
+            // A search still running would fill the grid of a closed window from its pool thread.
+            var box = Get<Control>("txtSearch");
+            WaitFor(() => box.Enabled);
             Ui(() => Form.Close());
             _ui.Join(10000);
             _closer.Dispose();
