@@ -36,6 +36,16 @@ namespace MiviVio.Tests
             return w.Ui(() => w.Get<List<TaskInfo>>("_list").ToList());
         }
 
+        /// <summary>Runs the download timer's tick by hand until the list holds at most that many rows.</summary>
+        private static void TickUntil(Window w, int rows)
+        {
+            for (var i = 0; i < 50 && w.Rows("myDowngrid").Length > rows; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                w.Call("timerDown_Tick", null, EventArgs.Empty);
+            }
+        }
+
         private static void WaitDone(Window w, int history)
         {
             w.WaitFor(() => w.Rows("myDownHistory").Length == history && w.Rows("myDowngrid").Length == 0);
@@ -117,11 +127,7 @@ namespace MiviVio.Tests
                     return info.stat != Xl.DownTaskStatus.TscPause;
                 });
                 Assert.Equal(1, started);
-                for (var i = 0; i < 50 && w.Rows("myDowngrid").Length > 0; i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                    w.Call("timerDown_Tick", null, EventArgs.Empty);
-                }
+                TickUntil(w, 0);
                 Assert.Equal(3, w.Rows("myDownHistory").Length);
                 Assert.Empty(Tasks(w));
             }
@@ -143,21 +149,13 @@ namespace MiviVio.Tests
                 w.Click("deleteTaskMenu");
                 Assert.Equal(2, w.Rows("myDowngrid").Length);
                 Assert.Equal(new[] { "Morning Light", "River Song" }, Tasks(w).Select(t => t.SrResult.SongName));
-                for (var i = 0; i < 50 && w.Rows("myDowngrid").Length > 1; i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                    w.Call("timerDown_Tick", null, EventArgs.Empty);
-                }
+                TickUntil(w, 1);
                 Assert.Equal(new[] { "Lin Yu-Morning Light|0 KB/s|用户暂停" }, w.Rows("myDowngrid"));
                 Assert.Equal("Chen Bo - River Song", w.Rows("myDownHistory")[0].Split('|')[1]);
                 w.SelectRow("myDowngrid", 0);
                 w.Click("resumeTaskMenu");
                 Assert.Equal("Lin Yu-Morning Light|0 KB/s|准备下载", w.Rows("myDowngrid")[0]);
-                for (var i = 0; i < 50 && w.Rows("myDowngrid").Length > 0; i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                    w.Call("timerDown_Tick", null, EventArgs.Empty);
-                }
+                TickUntil(w, 0);
                 Assert.Equal(2, w.Rows("myDownHistory").Length);
                 Assert.Empty(Tasks(w));
             }

@@ -150,13 +150,16 @@ namespace MiviVio.Tests
             {
                 SearchAndPlay(w, "wy", "river", 0);
                 w.WaitFor(() => Playing(w) == "Chen Bo - River Song");
+                Press(w, "btnPlay");
                 var bar = w.Get<DSkinTrackBar>("timeProgress");
                 w.Raise(bar, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 5, 0));
                 w.Ui(() => bar.Value = 600);
                 w.Raise(bar, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 300, 5, 0));
                 Assert.Equal("00:03/00:05", w.Get<DuiLabel>("labTime").Text);
                 w.Raise(bar, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 300, 5, 0));
-                Assert.InRange(Bass.BASS_ChannelBytes2Seconds(Stream(w), Bass.BASS_ChannelGetPosition(Stream(w))), 3.0, 3.5);
+                var seconds = Bass.BASS_ChannelBytes2Seconds(Stream(w), Bass.BASS_ChannelGetLength(Stream(w)));
+                Assert.Equal(w.Ui(() => bar.Value) * seconds / 1000, Bass.BASS_ChannelBytes2Seconds(Stream(w), Bass.BASS_ChannelGetPosition(Stream(w))), 2);
+                Assert.InRange(w.Ui(() => bar.Value), 500, 700);
             }
         }
 

@@ -48,7 +48,11 @@ namespace MiviVio.Tests
         {
             if (reset)
             {
-                Properties.Settings.Default.Reset();
+                // Mono's Reset keeps what the last run saved, so each setting gets its default here.
+                foreach (System.Configuration.SettingsProperty p in Properties.Settings.Default.Properties)
+                {
+                    Properties.Settings.Default[p.Name] = System.ComponentModel.TypeDescriptor.GetConverter(p.PropertyType).ConvertFromInvariantString((string)p.DefaultValue);
+                }
                 Properties.Settings.Default.DownBase = "Music";
                 Properties.Settings.Default.UpdateSetting = false;
             }
