@@ -11,7 +11,7 @@ using Un4seen.Bass.AddOn.Tags;
 
 namespace Un4seen.Bass
 {
-    public enum BASSActive { BASS_ACTIVE_STOPPED, BASS_ACTIVE_PLAYING, BASS_ACTIVE_STALLED, BASS_ACTIVE_PAUSED }
+    public enum BASSActive { BASS_ACTIVE_STOPPED, BASS_ACTIVE_PLAYING, BASS_ACTIVE_PAUSED }
 
     [Flags]
     public enum BASSInit { BASS_DEVICE_DEFAULT = 0 }
@@ -21,7 +21,7 @@ namespace Un4seen.Bass
 
     public enum BASSAttribute { BASS_ATTRIB_VOL = 2 }
 
-    public enum BASSError { BASS_OK, BASS_ERROR_FILEOPEN, BASS_ERROR_FILEFORM, BASS_ERROR_HANDLE, BASS_ERROR_INIT }
+    public enum BASSError { BASS_OK, BASS_ERROR_FILEOPEN, BASS_ERROR_FILEFORM, BASS_ERROR_HANDLE }
 
     public delegate void DOWNLOADPROC(IntPtr buffer, int length, IntPtr user);
 
