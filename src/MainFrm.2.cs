@@ -717,6 +717,10 @@ namespace MiviVio
             {
                 listenType = "lq";
             }
+            if (rdbListen192.Checked)
+            {
+                listenType = "hq";
+            }
             if (rdbListen320.Checked)
             {
                 listenType = "sq";

@@ -57,6 +57,19 @@ namespace MiviVio.Tests
         }
 
         [Fact]
+        public void ListeningAt192KPlaysThe192KLink()
+        {
+            using (var w = new Window(s => s.ListenQuality = 1))
+            {
+                SearchAndPlay(w, "wy", "Morning Light", -1);
+                // The 320K link is made unreachable, so the song plays only from its 192K link.
+                w.Ui(() => { var sr = w.Get<System.Collections.Generic.List<SongResult>>("_srList")[0]; sr.SqUrl = sr.SqUrl.Replace("/files/", "/files/gone-"); });
+                w.Raise(w.Get<DSkinDataGridView>("mySearchGrid"), "OnCellDoubleClick", new DataGridViewCellEventArgs(1, 0));
+                w.WaitFor(() => Playing(w) == "Lin Yu - Morning Light");
+            }
+        }
+
+        [Fact]
         public void ALinkThatCannotBeFetchedSaysSo()
         {
             using (var w = new Window())
