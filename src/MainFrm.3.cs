@@ -650,8 +650,8 @@ namespace MiviVio
 
         /// <summary>
         /// Runs on a pool thread after the engine task is released. It moves the file from
-        /// ErrorSongs into OriginalFolder, writes tags, and saves the optional cover and lyrics
-        /// files. Any exception is logged and ends the method.
+        /// ErrorSongs into OriginalFolder, writes tags when chbDownInfo is checked, and saves the
+        /// optional cover and lyrics files. Any exception is logged and ends the method.
         /// </summary>
         private void ChangeId3(TaskInfo taskInfo)
         {
@@ -804,9 +804,10 @@ namespace MiviVio
                         }
                         #endregion
                     }
-                    // Saved before the optional cover and .lrc downloads, so a failure in either
-                    // still keeps the tags written.
-                    f.Save();
+                    // Written only when 写入歌曲信息 is checked, and saved before the optional
+                    // cover and .lrc downloads, so a failure in either still keeps the tags written.
+                    if (chbDownInfo.Checked)
+                        f.Save();
                     if (chbDownPic.Checked && !string.IsNullOrEmpty(taskInfo.SrResult.PicUrl))
                     {
                         try

@@ -97,6 +97,19 @@ namespace MiviVio.Tests
         }
 
         [Fact]
+        public void WithoutSongInfoTheFileIsLeftUntaggedButCoverAndLyricsAreSaved()
+        {
+            var dir = NewFolder();
+            using (var w = new Window(s => { s.DownBase = dir; s.DownInfo = false; }))
+            {
+                Download(w, "wy", "light", "downQuickMenuItem", 0);
+                WaitDone(w, 1);
+                w.WaitFor(() => File.Exists(Path.Combine(dir, "Lin Yu - Morning Light.lrc")) && File.Exists(Path.Combine(dir, "First Light.jpg")));
+                Assert.Equal(TagLib.TagTypes.None, TagLib.File.Create(Path.Combine(dir, "Lin Yu - Morning Light.mp3")).TagTypesOnDisk);
+            }
+        }
+
+        [Fact]
         public void EachMenuQualityAndQuickDownloadPickTheirLink()
         {
             using (var w = new Window(s => { s.DownBase = NewFolder(); s.DownQuality = 1; }))
