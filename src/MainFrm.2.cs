@@ -678,8 +678,9 @@ namespace MiviVio
         private void mySearchGrid_CellContentDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
             int index = e.RowIndex;
-            // Rows outside the current list, such as the header with RowIndex -1, are ignored.
-            if (this._srList.Count > index && index >= 0)
+            // Rows outside the current list, such as the header with RowIndex -1 or the no-result
+            // row after a search that gave no list, are ignored.
+            if (this._srList != null && this._srList.Count > index && index >= 0)
             {
                 // These result types are not played. Their SqUrl is opened in a browser instead.
                 if (this._srList[index].Type == "bdy" || _srList[index].Type == "yyt" || _srList[index].Type == "xly")
@@ -935,7 +936,7 @@ namespace MiviVio
         private void picSong_Click(object sender, EventArgs e)
         {
             // The cover link is opened only when the current entry exists and has a PicUrl.
-            if (_srList.Count > 0 && _srList[_currentPlayIndex] != null && !string.IsNullOrEmpty(_srList[_currentPlayIndex].PicUrl))
+            if (_srList != null && _srList.Count > 0 && _srList[_currentPlayIndex] != null && !string.IsNullOrEmpty(_srList[_currentPlayIndex].PicUrl))
             {
                 try
                 {

@@ -84,7 +84,7 @@ namespace MiviVio
 
         private void nextPageMenuItem_Click(object sender, EventArgs e)
         {
-            if (_srList.Count < 0) return;
+            if (_srList == null || _srList.Count <= 0) return;
             _pageIndex++;
             // Same URL rebuild as for the previous page.
             if (_searchText.Contains(".app-echo.com/channel"))
@@ -97,6 +97,8 @@ namespace MiviVio
         private void copyNameMenuItem_Click(object sender, EventArgs e)
         {
             var item = ((ToolStripMenuItem)sender);
+            // With no row selected, or only the no-result row shown, there is nothing to act on.
+            if (mySearchGrid.SelectedRows.Count == 0 || _srList == null || _srList.Count == 0) return;
             // Only the first selected row is used; its first cell is a 1-based index into _srList.
             var index = Convert.ToInt32(mySearchGrid.SelectedRows[0].Cells[0].Value) - 1;
             var srResult = _srList[index];
@@ -153,6 +155,8 @@ namespace MiviVio
         private void downFlacMenuItem_Click(object sender, EventArgs e)
         {
             var item = ((ToolStripMenuItem)sender);
+            // Only the no-result row shown means there is nothing to queue.
+            if (_srList == null || _srList.Count == 0) return;
 
             // Tags beginning with "all" queue every grid row; other tags queue only the selected
             // rows.
@@ -193,6 +197,8 @@ namespace MiviVio
 
         private void searchArtistMenuItem_Click(object sender, EventArgs e)
         {
+            // With no row selected, or only the no-result row shown, there is nothing to act on.
+            if (mySearchGrid.SelectedRows.Count == 0 || _srList == null || _srList.Count == 0) return;
             var index = Convert.ToInt32(mySearchGrid.SelectedRows[0].Cells[0].Value) - 1;
             var srResult = _srList[index];
 
@@ -209,6 +215,8 @@ namespace MiviVio
 
         private void searchAlbumMenuItem_Click(object sender, EventArgs e)
         {
+            // With no row selected, or only the no-result row shown, there is nothing to act on.
+            if (mySearchGrid.SelectedRows.Count == 0 || _srList == null || _srList.Count == 0) return;
             var index = Convert.ToInt32(mySearchGrid.SelectedRows[0].Cells[0].Value) - 1;
             var srResult = _srList[index];
             // An empty or "0" AlbumId means there is no album, and nothing happens.
@@ -226,9 +234,10 @@ namespace MiviVio
                     ThreadPool.QueueUserWorkItem(delegate
                     {
                         // The album URL is resolved on a pool thread. Seach then runs on the UI
-                        // thread, and only when a URL came back.
-                        _searchText = new WangyiMusic().GetAlbumUrl(srResult.AlbumId, (int)QualityType.Sq);
-                        if (string.IsNullOrEmpty(_searchText)) return;
+                        // thread, and only when a URL came back; else the search text is kept.
+                        var albumUrl = new WangyiMusic().GetAlbumUrl(srResult.AlbumId, (int)QualityType.Sq);
+                        if (string.IsNullOrEmpty(albumUrl)) return;
+                        _searchText = albumUrl;
                         this.BeginInvoke(new MethodInvoker(delegate
                            {
                                Seach();

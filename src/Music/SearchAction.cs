@@ -17,18 +17,13 @@ namespace MiviVio.Music
 
         public static List<SongResult> Search(string key, int page, string type)
         {
-            // Only the "xly" source gets a URL-encoded key, and other sources put the key into the
-            // query string as given.
-            if (type == "xly")
-            {
-                key = HttpUtility.UrlEncode(key);
-            }
             if (string.IsNullOrEmpty(key))
             {
                 return null;
             }
-            // Each page asks for 30 results from the configured Address host.
-            var url = string.Format("http://{0}/musicspy/search.aspx?source={1}&word={2}&page={3}&num=30", Address, type, key, page);
+            // Each page asks for 30 results from the configured Address host. The key is
+            // URL-encoded for every source, so characters such as & and # stay in the word.
+            var url = string.Format("http://{0}/musicspy/search.aspx?source={1}&word={2}&page={3}&num=30", Address, type, Uri.EscapeDataString(key), page);
             Console.WriteLine(url);
             var source = CommonHelper.GetHtmlContent(url, System.Text.Encoding.UTF8, "GET");//utf8
             Console.WriteLine(source);

@@ -59,6 +59,13 @@ namespace MiviVio.Tests
                 WaitRows(w, "1|Lin Yu|Evening Rain|First Light|2|192K");
                 Search(w, "   ");
                 WaitRows(w, NoResult);
+                // The no-result row is neither played, queued nor copied, and the cover opens nothing.
+                w.SelectRow("mySearchGrid", 0);
+                w.Raise(w.Get<DSkinDataGridView>("mySearchGrid"), "OnCellDoubleClick", new DataGridViewCellEventArgs(1, 0));
+                w.Click("downQuickMenuItem");
+                w.Click("copyNameMenuItem");
+                w.Raise(w.Get<PictureBox>("picSong"), "OnClick", System.EventArgs.Empty);
+                Assert.Empty(w.Get<System.Collections.Generic.List<TaskInfo>>("_list"));
                 Search(w, "Evening");
                 WaitRows(w, "1|Lin Yu|Evening Rain|First Light|2|192K");
                 Search(w, "nothing like this");
