@@ -254,10 +254,6 @@ namespace MiviVio
             {
                 var url = GetSongUrl(srResult, type);
                 if (string.IsNullOrEmpty(url)) return false;
-                // This row pairs with the _list entry appended below. timerDown_Tick addresses a
-                // row and a list entry by the same index, so both must always be added and removed
-                // together and in the same order.
-                myDowngrid.Rows.Add(srResult.Artist + "-" + srResult.SongName, "0 KB/s", "排队中");
                 var folderPath = GetDownPath(srResult);
                 // The target folder is created now, inside the try, so a bad template path fails
                 // here and false is returned before any engine task exists.
@@ -284,6 +280,10 @@ namespace MiviVio
                     OriginalFolder = dir.FullName,
                     UserPause = false
                 };
+                // This row pairs with the _list entry appended next, so a failure above adds
+                // neither. timerDown_Tick addresses a row and a list entry by the same index, so
+                // both must always be added and removed together and in the same order.
+                myDowngrid.Rows.Add(srResult.Artist + "-" + srResult.SongName, "0 KB/s", "排队中");
                 _list.Add(taskInfo);
                 // A Noitem status in timerDown_Tick stops the timer, so each new task restarts it.
                 if (!timerDown.Enabled)
@@ -317,21 +317,22 @@ namespace MiviVio
         /// <returns></returns>
         string GetFormatType(string szTaskUrl)
         {
-            // The extension is guessed by substring of the whole lower-cased URL, checked in the
-            // order flac, aac, ape, ogg. Anything else is treated as mp3.
-            if (szTaskUrl.ToLower().Contains("flac"))
+            // The extension is guessed by substring of the lower-cased URL path, without host and
+            // query, checked in the order flac, aac, ape, ogg. Anything else is treated as mp3.
+            var path = new Uri(szTaskUrl).AbsolutePath.ToLower();
+            if (path.Contains("flac"))
             {
                 return ".flac";
             }
-            else if (szTaskUrl.ToLower().Contains("aac"))
+            else if (path.Contains("aac"))
             {
                 return ".aac";
             }
-            else if (szTaskUrl.ToLower().Contains("ape"))
+            else if (path.Contains("ape"))
             {
                 return ".ape";
             }
-            else if (szTaskUrl.ToLower().Contains("ogg"))
+            else if (path.Contains("ogg"))
             {
                 return ".ogg";
             }
@@ -427,10 +428,10 @@ namespace MiviVio
                              _searchText.Contains("songlist") || _searchText.Contains("taoge"))
                     {
                         // A playlist without CollectName gets a random suffix from 0 to 99, drawn
-                        // anew on each call.
+                        // from the search text, so all songs of one playlist share one folder.
                         return Path.Combine(basePat,
                                             string.IsNullOrEmpty( srResult.CollectName)
-                                                ? "默认精选集" + new Random(DateTime.Now.Millisecond).Next(0, 100)
+                                                ? "默认精选集" + new Random(_searchText.GetHashCode()).Next(0, 100)
                                                 : GetPathPart(srResult.CollectName));
                     }
                 }
@@ -697,9 +698,9 @@ namespace MiviVio
                     // Ogg files get a Xiph comment with text fields only. Cover and lyrics are
                     // embedded only in the other branch.
                     TagLib.Ogg.XiphComment tag;
-                    // The tag kind is chosen by substring of the full destination path, tested in
+                    // The tag kind is chosen by the extension of the destination file, tested in
                     // the order ogg, ape, flac, with ID3v2 for anything else.
-                    if (newFile.Contains("ogg"))
+                    if (Path.GetExtension(newFile) == ".ogg")
                     {
                         tag = (TagLib.Ogg.XiphComment)f.GetTag(TagLib.TagTypes.Xiph, true);
                         if (!string.IsNullOrEmpty(taskInfo.SrResult.SongName))
@@ -721,11 +722,11 @@ namespace MiviVio
                     else
                     {
                         TagLib.Tag tag1;
-                        if (newFile.Contains("ape"))
+                        if (Path.GetExtension(newFile) == ".ape")
                         {
                             tag1 = (TagLib.Ape.Tag)f.GetTag(TagLib.TagTypes.Ape, true);
                         }
-                        else if (newFile.Contains("flac"))
+                        else if (Path.GetExtension(newFile) == ".flac")
                         {
                             tag1 = (TagLib.Flac.Metadata)f.GetTag(TagLib.TagTypes.FlacMetadata, true);
                         }

@@ -72,7 +72,8 @@ namespace MiviVio.Tests
         [Fact]
         public void DownloadedSongLandsTaggedWithCoverLyricsAndNotice()
         {
-            var dir = NewFolder();
+            // The letters "ogg" in the folder's name leave an MP3 file's tag kind as it is.
+            var dir = Path.Combine(NewFolder(), "Froggy");
             using (var w = new Window(s => { s.DownBase = dir; s.PathChoose = 2; s.PathType = @"%ARTIST%\%ALBUM%"; }))
             {
                 Download(w, "wy", "light", "超品质320KToolStripMenuItem", 0);
@@ -186,6 +187,17 @@ namespace MiviVio.Tests
                 Download(w, "qq", "broken", "超品质320KToolStripMenuItem", 0);
                 w.WaitFor(() => w.Rows("myDowngrid").Length == 0 && Tasks(w).Count == 0);
                 Assert.Single(w.Rows("myDownHistory"));
+            }
+        }
+
+        [Fact]
+        public void AFolderThatCannotBeMadeQueuesNoRow()
+        {
+            using (var w = new Window(s => s.DownBase = Path.Combine(Path.GetTempFileName(), "Music")))
+            {
+                Download(w, "wy", "light", "downQuickMenuItem", 0);
+                Assert.Empty(w.Rows("myDowngrid"));
+                Assert.Empty(Tasks(w));
             }
         }
 
