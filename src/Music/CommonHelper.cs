@@ -49,12 +49,13 @@ namespace MiviVio.Music
                 httpWebRequest.Accept = "text/html,application/xhtml+xml,application/xml;*/*";
                 httpWebRequest.UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; Trident/6.0)";
 
-                var response = (HttpWebResponse)httpWebRequest.GetResponse();
                 // A non-200 status gives null. GetResponse already throws for 4xx and 5xx, and
-                // those also end as null.
-                return response.StatusCode != HttpStatusCode.OK
-                    ? null
-                    : new StreamReader(response.GetResponseStream(), charset).ReadToEnd();
+                // those also end as null. The response, and with it its stream, is closed here.
+                using (var response = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream(), charset))
+                    return response.StatusCode != HttpStatusCode.OK
+                        ? null
+                        : reader.ReadToEnd();
             }
             catch (Exception e)
             {
@@ -81,8 +82,8 @@ namespace MiviVio.Music
                 httpWebRequest.Accept = "text/html,application/xhtml+xml,application/xml;*/*";
                 httpWebRequest.UserAgent = string.IsNullOrEmpty(agent) ? "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; Trident/6.0)" : agent;
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-                var response = (HttpWebResponse)httpWebRequest.GetResponse();
-                return response.StatusCode != HttpStatusCode.OK ? null : response.ResponseUri.ToString();
+                using (var response = (HttpWebResponse)httpWebRequest.GetResponse())
+                    return response.StatusCode != HttpStatusCode.OK ? null : response.ResponseUri.ToString();
             }
             catch (Exception e)
             {
@@ -112,7 +113,7 @@ namespace MiviVio.Music
         //unicode 转 汉字
         public static string UnicodeToString(string input)
         {
-            var mc = Regex.Matches(input, @"\\u([0-9a-f]{4})");
+            var mc = Regex.Matches(input, @"\\u([0-9a-fA-F]{4})");
             foreach (Match m in mc)
             {
                 var c = (char)int.Parse(m.Groups[1].Value, NumberStyles.HexNumber);
@@ -132,6 +133,7 @@ namespace MiviVio.Music
             // The default value is expected to begin with a quoted path. The text between the
             // first and second quote is returned, and an unquoted value makes Substring throw.
             string browserPathAndName = registryKey.GetValue("").ToString();
+            registryKey.Close();
             string browserPath =
                 browserPathAndName.Substring(1,
                     browserPathAndName.IndexOf("\"", 1, StringComparison.Ordinal) - 1);
