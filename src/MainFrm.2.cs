@@ -98,7 +98,7 @@ namespace MiviVio
             // song after the last.
             if (_playMode == 1)
             {
-                Play(new Random(DateTime.Now.Millisecond).Next(0, _srList.Count - 1));
+                Play(new Random(DateTime.Now.Millisecond).Next(0, _srList.Count));
             }
             else
             {
@@ -851,9 +851,12 @@ namespace MiviVio
                 OpenFileDialog ofd = new OpenFileDialog { Filter = "(*.jpg,*.png,*.jpeg,*.bmp|*.jpg;*.png;*.jpeg;*.bmp" };
                 if (ofd.ShowDialog() == DialogResult.OK)
                 {
-                    // Image.FromFile keeps the file open while the image is in use. The path is
-                    // saved so the same background can be reloaded later.
+                    // Image.FromFile keeps the file open while the image is in use, so the image it
+                    // replaces is disposed. The path is saved so the same background can be
+                    // reloaded later.
+                    var oldImage = BackgroundImage;
                     BackgroundImage = Image.FromFile(ofd.FileName);
+                    oldImage?.Dispose();
                     Properties.Settings.Default.BackImagePath = ofd.FileName;
                     Properties.Settings.Default.Save();
                 }

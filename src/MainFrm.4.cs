@@ -41,8 +41,9 @@ namespace MiviVio
             btnPlay.NormalImage = Properties.Resources.zan;
             btnPlay.HoverImage = Properties.Resources.zanhover;
             btnPlay.PressedImage = Properties.Resources.playhover;
-            // The old lyric labels are cleared and the index reset before any early return, so a
-            // song without lyrics never shows the previous song's lines.
+            // The old lyric labels are disposed and cleared and the index reset before any early
+            // return, so a song without lyrics never shows the previous song's lines.
+            for (var i = myLrcPanel.Controls.Count - 1; i >= 0; i--) myLrcPanel.Controls[i].Dispose();
             myLrcPanel.Controls.Clear();
             _currentLabelIndex = 0;
             if (string.IsNullOrEmpty(sr.LrcUrl))

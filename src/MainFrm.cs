@@ -427,7 +427,7 @@ namespace MiviVio
                                 break;
 
                             default:
-                                if (_currentPlayIndex > _srList.Count)
+                                if (_currentPlayIndex >= _srList.Count)
                                 {
                                     _currentPlayIndex = 0;
                                 }

@@ -123,9 +123,15 @@ namespace MiviVio.Tests
                 w.WaitFor(() => Playing(w) == "Lin Yu - Evening Rain");
                 Press(w, "btnNext");
                 w.WaitFor(() => Playing(w) == "Lin Yu - Morning Light");
+                var lines = w.Ui(() => w.Get<DSkinTabPage>("myLrcPanel").Controls.Cast<Control>().ToArray());
                 Press(w, "btnPriv");
                 w.WaitFor(() => Playing(w) == "Lin Yu - Evening Rain");
                 Assert.Equal(1, w.Ui(() => w.Get<DSkinDataGridView>("mySearchGrid").CurrentCell.RowIndex));
+                Assert.All(lines, l => Assert.True(l.IsDisposed));
+                // In random mode either song, the last one too, can come next.
+                Press(w, "btnChangeMode");
+                var picked = Enumerable.Range(0, 20).Select(_ => { Press(w, "btnNext"); return w.Get<int>("_currentPlayIndex"); }).ToList();
+                Assert.Contains(1, picked);
             }
         }
 
