@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Web;
 using DSkin.DirectUI;
 using DSkin.Forms;
 using Newtonsoft.Json;
