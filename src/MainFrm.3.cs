@@ -278,6 +278,7 @@ namespace MiviVio
                     TaskParam = param,
                     TaskIntPtr = ptr,
                     OriginalFolder = dir.FullName,
+                    FileName = GetSongName(srResult, param.szFilename),
                     UserPause = false
                 };
                 // This row pairs with the _list entry appended next, so a failure above adds
@@ -669,7 +670,7 @@ namespace MiviVio
             {
                 //移动文件
 
-                var name = GetSongName(taskInfo.SrResult, taskInfo.TaskParam.szFilename);
+                var name = taskInfo.FileName;
                 var oldFile = Path.Combine(taskInfo.TaskParam.szSavePath, taskInfo.TaskParam.szFilename);
                 var imgPath = Path.Combine(taskInfo.OriginalFolder, GetPathPart(taskInfo.SrResult.SongId) + ".jpg");
                 var newFile = Path.Combine(taskInfo.OriginalFolder, name);

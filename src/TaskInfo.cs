@@ -12,6 +12,8 @@ namespace MiviVio
         public IntPtr TaskIntPtr { get; set; }
         /// <summary>The folder the finished file is moved into.</summary>
         public string OriginalFolder { get; set; }
+        /// <summary>The templated file name, fixed when the task is queued.</summary>
+        public string FileName { get; set; }
         public bool UserPause { get; set; }
 
         /// <summary>The name the download list shows for the task.</summary>
