@@ -203,7 +203,7 @@ namespace MiviVio
             toolMenuLr = new ToolStripMenuItem("迅雷资源") { Tag = "xly" };
             toolMenuLl = new ToolStripMenuItem("全网搜索") { Tag = "ll" };
             musicMenu.Items.AddRange(new ToolStripItem[] { toolMenuWy, toolMenuQq, toolMenuKg, toolMenuKw, toolMenuXm, toolMenuBd, toolMenuDm, toolMenuTt, toolMenuDx, toolMenuMg, toolMenuMiui, MenuItemSina, toolMenuXmly, toolMenuEcho, toolMenuFs, toolMenuYyt, toolMenuPan, toolMenuLr, toolMenuLl });
-            musicMenu.ItemClicked += new ToolStripItemClickedEventHandler(musicMeun_ItemClicked);
+            musicMenu.ItemClicked += new ToolStripItemClickedEventHandler(musicMenu_ItemClicked);
 
             // Result grid menu.
             gridMenu = new DSkinContextMenuStrip(components);

@@ -79,7 +79,7 @@ namespace MiviVio
                 _searchText =
                     "http://www.app-echo.com/channel/" + Regex.Match(_searchText, @"(?<=channel/)\d+").Value + "?&page=" +
                     _pageIndex;
-            Seach();
+            Search();
         }
 
         private void nextPageMenuItem_Click(object sender, EventArgs e)
@@ -91,7 +91,7 @@ namespace MiviVio
                 _searchText =
                     "http://www.app-echo.com/channel/" + Regex.Match(_searchText, @"(?<=channel/)\d+").Value + "?&page=" +
                     _pageIndex;
-            Seach();
+            Search();
         }
 
         private void copyNameMenuItem_Click(object sender, EventArgs e)
@@ -210,7 +210,7 @@ namespace MiviVio
                 _searchText = "http://www.app-echo.com/user/" + srResult.Artist;
             }
 
-            Seach();
+            Search();
         }
 
         private void searchAlbumMenuItem_Click(object sender, EventArgs e)
@@ -228,19 +228,19 @@ namespace MiviVio
                 if (srResult.Type == "echo")
                 {
                     _searchText = "http://www.app-echo.com/channel/" + srResult.AlbumId;
-                    Seach();
+                    Search();
                 }
                 else
                     ThreadPool.QueueUserWorkItem(delegate
                     {
-                        // The album URL is resolved on a pool thread. Seach then runs on the UI
+                        // The album URL is resolved on a pool thread. Search then runs on the UI
                         // thread, and only when a URL came back; else the search text is kept.
                         var albumUrl = new WangyiMusic().GetAlbumUrl(srResult.AlbumId, (int)QualityType.Sq);
                         if (string.IsNullOrEmpty(albumUrl)) return;
                         _searchText = albumUrl;
                         this.BeginInvoke(new MethodInvoker(delegate
                            {
-                               Seach();
+                               Search();
                            }));
                     });
             }
@@ -407,11 +407,11 @@ namespace MiviVio
         private string GetDownPath(SongResult srResult)
         {
             // The placeholder "程序根目录" in the base path stands for the program folder.
-            string basePat = txtDownBase.Text.Trim().Replace("程序根目录", Application.StartupPath);
-            string pathetype = txtPathType.Text.Trim();
+            string basePath = txtDownBase.Text.Trim().Replace("程序根目录", Application.StartupPath);
+            string pathType = txtPathType.Text.Trim();
             if (rdbDownBase.Checked)
             {
-                return basePat;
+                return basePath;
             }
             else if (rdbDownAuto.Checked)
             {
@@ -419,76 +419,76 @@ namespace MiviVio
                 {
                     if (_searchText.Contains("album"))
                     {
-                        return Path.Combine(basePat, GetPathPart(srResult.Album));
+                        return Path.Combine(basePath, GetPathPart(srResult.Album));
                     }
                     else if (_searchText.Contains("singer") || _searchText.Contains("artist"))
                     {
-                        return Path.Combine(basePat, GetPathPart(srResult.Artist));
+                        return Path.Combine(basePath, GetPathPart(srResult.Artist));
                     }
                     else if (_searchText.Contains("collect") || _searchText.Contains("playlist") ||
                              _searchText.Contains("songlist") || _searchText.Contains("taoge"))
                     {
                         // A playlist without CollectName gets a random suffix from 0 to 99, drawn
                         // from the search text, so all songs of one playlist share one folder.
-                        return Path.Combine(basePat,
+                        return Path.Combine(basePath,
                                             string.IsNullOrEmpty( srResult.CollectName)
                                                 ? "默认精选集" + new Random(_searchText.GetHashCode()).Next(0, 100)
                                                 : GetPathPart(srResult.CollectName));
                     }
                 }
-                return basePat;
+                return basePath;
             }
             else
             {
-                if (pathetype.Contains("%ALBUM%"))
+                if (pathType.Contains("%ALBUM%"))
                 {
-                    pathetype = pathetype.Replace("%ALBUM%",
+                    pathType = pathType.Replace("%ALBUM%",
                                                   string.IsNullOrEmpty(srResult.Album)
                                                           ? ""
                                                           : GetPathPart(srResult.Album.Trim()));
                 }
-                if (pathetype.Contains("%ARTIST%"))
+                if (pathType.Contains("%ARTIST%"))
                 {
-                    pathetype = pathetype.Replace("%ARTIST%",
+                    pathType = pathType.Replace("%ARTIST%",
                                                   string.IsNullOrEmpty(srResult.Artist)
                                                           ? ""
                                                           : GetPathPart(srResult.Artist.Trim()));
                 }
-                if (pathetype.Contains("%YEAR%"))
+                if (pathType.Contains("%YEAR%"))
                 {
                     // Year must have at least four characters; "2015-06-01" gives "2015". A
                     // shorter value throws, which AddDownTask catches and logs, returning false.
-                    pathetype = pathetype.Replace("%YEAR%",
+                    pathType = pathType.Replace("%YEAR%",
                                                   string.IsNullOrEmpty(srResult.Year)
                                                           ? ""
                                                           : GetPathPart(srResult.Year.Trim().Substring(0, 4)));
                 }
-                if (pathetype.Contains("%DATE%"))
+                if (pathType.Contains("%DATE%"))
                 {
-                    pathetype = pathetype.Replace("%DATE%",
+                    pathType = pathType.Replace("%DATE%",
                                                   string.IsNullOrEmpty(srResult.Year)
                                                           ? ""
                                                           : GetPathPart(srResult.Year.Trim()));
                 }
-                if (pathetype.Contains("%DISC%"))
+                if (pathType.Contains("%DISC%"))
                 {
                     // A disc value of "1" becomes "CD1".
-                    pathetype = pathetype.Replace("%DISC%",
+                    pathType = pathType.Replace("%DISC%",
                                                   string.IsNullOrEmpty(srResult.Disc)
                                                           ? ""
                                                           : "CD" + GetPathPart(srResult.Disc.Trim()));
                 }
-                if (pathetype.Contains("%COMP%"))
+                if (pathType.Contains("%COMP%"))
                 {
-                    pathetype = pathetype.Replace("%COMP%",
+                    pathType = pathType.Replace("%COMP%",
                                                   string.IsNullOrEmpty(srResult.Company)
                                                           ? ""
                                                           : GetPathPart(srResult.Company.Trim()));
                 }
-                basePat = Path.Combine(basePat, pathetype.Trim());
+                basePath = Path.Combine(basePath, pathType.Trim());
                 // Only ?*"<>| are removed here, so \, / and : survive. The template may therefore
                 // hold subfolders, and a rooted template replaces the base folder in Path.Combine.
-                return Regex.Replace(basePat, "[?*\"<>|]", "");
+                return Regex.Replace(basePath, "[?*\"<>|]", "");
             }
         }
         /// <summary>

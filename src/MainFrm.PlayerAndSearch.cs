@@ -218,7 +218,7 @@ namespace MiviVio
             // Setting panelVolume.Value to 0 while muting raises this event. This guard stops that
             // 0 from overwriting _currentVolume, which must keep the level to restore when
             // unmuting.
-            if (_isSlient)
+            if (_isSilent)
             {
                 return;
             }
@@ -243,15 +243,15 @@ namespace MiviVio
         /// </summary>
         private void btnVolume_MouseClick(object sender, DuiMouseEventArgs e)
         {
-            if (!_isSlient)
+            if (!_isSilent)
             {
                 //前往静音（音量至0）
                 if (Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, 0))
                 {
-                    // _isSlient must be set before panelVolume.Value is changed, because that
+                    // _isSilent must be set before panelVolume.Value is changed, because that
                     // assignment re-enters panelVolume_ValueChanged. The flag makes that call
                     // return early.
-                    _isSlient = true;
+                    _isSilent = true;
                     panelVolume.Value = 0;
                     btnVolume.NormalImage = Properties.Resources.sound_2;
                     btnVolume.HoverImage = Properties.Resources.sound_2hover;
@@ -263,9 +263,9 @@ namespace MiviVio
                 //关闭静音
                 if (Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, _currentVolume / (float)100))
                 {
-                    // Clearing _isSlient first lets the ValueChanged raised by the next line run
+                    // Clearing _isSilent first lets the ValueChanged raised by the next line run
                     // normally. It then re-applies the same _currentVolume.
-                    _isSlient = false;
+                    _isSilent = false;
                     panelVolume.Value = _currentVolume;
                     btnVolume.NormalImage = Properties.Resources.sound;
                     btnVolume.HoverImage = Properties.Resources.soundhover;
@@ -305,12 +305,12 @@ namespace MiviVio
             this._searchText = search;
             _pageIndex = 1;
             this.myMainTab.SelectedTab = this.mySearchPage;
-            this.Seach();
+            this.Search();
         }
         /// <summary>
         /// 搜索数据
         /// </summary>
-        private void Seach()
+        private void Search()
         {
             // The search runs on a thread pool thread. Every control access below therefore goes
             // through ControlThreadSafe, and input stays disabled until the results are loaded.
@@ -325,7 +325,7 @@ namespace MiviVio
                 if (_searchText.Contains("http"))
                 {
                     string type, id, key;
-                    GetSearhParams(out type, out id, out key);
+                    GetSearchParams(out type, out id, out key);
                     _srList = Music.SearchAction.Search(id, type, key);
                 }
                 else
@@ -350,7 +350,7 @@ namespace MiviVio
         /// <summary>
         /// 获取链接参数
         /// </summary>
-        private void GetSearhParams(out string type, out string id, out string subTitle)
+        private void GetSearchParams(out string type, out string id, out string subTitle)
         {
             // Hosts are tested in order and the first match wins. Inside each host, the keyword
             // tests are also ordered, so a link containing both "album" and "artist" is read as an
@@ -877,7 +877,7 @@ namespace MiviVio
             }
         }
 
-        private void musicMeun_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
+        private void musicMenu_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             var t = e.ClickedItem;
             btnSelect.Text = t.Text;

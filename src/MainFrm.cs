@@ -33,7 +33,7 @@ namespace MiviVio
         private int _stream;
         private int _currentPlayIndex;
         private int _currentVolume;
-        private bool _isSlient;
+        private bool _isSilent;
         private BASSTimer _updateTimer;
         private string _searchText;
         private int _pageIndex;

@@ -86,7 +86,7 @@ namespace MiviVio.Tests
         }
 
         [Fact]
-        public void GetSearhParamsReadsEachHostAndKind()
+        public void GetSearchParamsReadsEachHostAndKind()
         {
             using (var w = new Window())
             {
@@ -108,7 +108,7 @@ namespace MiviVio.Tests
                     var parts = c.Split('|');
                     w.Set("_searchText", parts[0]);
                     var args = new object[3];
-                    w.Ui(() => typeof(MainFrm).GetMethod("GetSearhParams", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, args));
+                    w.Ui(() => typeof(MainFrm).GetMethod("GetSearchParams", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, args));
                     Assert.Equal(parts[0] + "|" + string.Join("|", args), c);
                 }
             }
