@@ -34,9 +34,9 @@ namespace MiviVio
             {
                 MethodInvoker invoker2 = null;
                 int index = obj2.Cells[0].RowIndex;
-                if (index < _list.Count)
+                if (index < _tasks.Count)
                 {
-                    TaskInfo info = _list[index];
+                    TaskInfo info = _tasks[index];
                     if (info.TaskIntPtr != IntPtr.Zero)
                     {
                         IntPtr taskIntPtr = info.TaskIntPtr;
@@ -68,9 +68,9 @@ namespace MiviVio
             {
                 MethodInvoker invoker2 = null;
                 int index = obj2.Cells[0].RowIndex;
-                if (index < _list.Count)
+                if (index < _tasks.Count)
                 {
-                    TaskInfo info = _list[index];
+                    TaskInfo info = _tasks[index];
                     if (info.TaskIntPtr != IntPtr.Zero)
                     {
                         IntPtr taskIntPtr = info.TaskIntPtr;
@@ -101,9 +101,9 @@ namespace MiviVio
             {
                 MethodInvoker invoker = null;
                 int index = obj2.Cells[0].RowIndex;
-                if (index < _list.Count)
+                if (index < _tasks.Count)
                 {
-                    TaskInfo info = _list[index];
+                    TaskInfo info = _tasks[index];
                     if (info.TaskIntPtr != IntPtr.Zero)
                     {
                         Xl.XL_QueryTaskInfoEx(info.TaskIntPtr, info.DwDownTaskInfo);
@@ -113,7 +113,7 @@ namespace MiviVio
                         }
                         Xl.XL_DeleteTask(info.TaskIntPtr);
                         Xl.XL_DelTempFile(info.TaskParam);
-                        _list.Remove(info);
+                        _tasks.Remove(info);
                         DSkinDataGridView grid = this.myDowngrid;
                         if (invoker == null)
                         {
@@ -244,11 +244,11 @@ namespace MiviVio
             nextPageMenuItem.Click += new EventHandler(nextPageMenuItem_Click);
             searchArtistMenuItem.Click += new EventHandler(searchArtistMenuItem_Click);
             searchAlbumMenuItem.Click += new EventHandler(searchAlbumMenuItem_Click);
-            copyNameMenuItem.Click += new EventHandler(copyNameMenuItem_Click);
-            foreach (ToolStripItem item in copyMenuItem.DropDownItems) item.Click += new EventHandler(copyNameMenuItem_Click);
-            downQuickMenuItem.Click += new EventHandler(downFlacMenuItem_Click);
-            foreach (ToolStripItem item in downMenuItem.DropDownItems) item.Click += new EventHandler(downFlacMenuItem_Click);
-            foreach (ToolStripItem item in downAllMenuItem.DropDownItems) item.Click += new EventHandler(downFlacMenuItem_Click);
+            copyNameMenuItem.Click += new EventHandler(copyMenuItem_Click);
+            foreach (ToolStripItem item in copyMenuItem.DropDownItems) item.Click += new EventHandler(copyMenuItem_Click);
+            downQuickMenuItem.Click += new EventHandler(downMenuItem_Click);
+            foreach (ToolStripItem item in downMenuItem.DropDownItems) item.Click += new EventHandler(downMenuItem_Click);
+            foreach (ToolStripItem item in downAllMenuItem.DropDownItems) item.Click += new EventHandler(downMenuItem_Click);
 
             // Download list menu.
             downMenu = new DSkinContextMenuStrip(components);
@@ -271,11 +271,11 @@ namespace MiviVio
             dSkinPanel9.Controls.AddRange(new Control[] { btnSelect, cmbSelect });
             txtSearch = new DSkinTextBox { Location = new Point(115, 4), Width = 310, BorderStyle = BorderStyle.None };
             txtSearch.KeyDown += new KeyEventHandler(txtSearch_KeyDown);
-            TxtUsernamePl = new DSkinPanel { Location = new Point(200, 6), Size = new Size(430, 30), BorderStyle = BorderStyle.FixedSingle, BackColor = Color.White };
-            TxtUsernamePl.Controls.AddRange(new Control[] { txtSearch, dSkinPanel9 });
+            searchBoxPanel = new DSkinPanel { Location = new Point(200, 6), Size = new Size(430, 30), BorderStyle = BorderStyle.FixedSingle, BackColor = Color.White };
+            searchBoxPanel.Controls.AddRange(new Control[] { txtSearch, dSkinPanel9 });
             btnSearch = new DSkinButton { Text = "搜索", Location = new Point(640, 6), Size = new Size(70, 30) };
             btnSearch.Click += new EventHandler(btnSearch_Click);
-            dSkinDragBar.Controls.AddRange(new Control[] { picLogo, TxtUsernamePl, btnSearch });
+            dSkinDragBar.Controls.AddRange(new Control[] { picLogo, searchBoxPanel, btnSearch });
 
             // Pages.
             myMainTab = new DSkinTabControl { Location = new Point(140, 42), Size = new Size(860, 538), Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right };
@@ -365,10 +365,10 @@ namespace MiviVio
             rdbColorPicHeader = new DSkinRadioButton { Text = "背景顶部色", Location = new Point(320, 8), Size = new Size(89, 24) };
             rdbColorPicBtm = new DSkinRadioButton { Text = "背景底部色", Location = new Point(440, 8), Size = new Size(89, 24) };
             dSkinLabel12 = NewLabel("不透明度：", 10, 44);
-            rdbColorOpacity = new DSkinTrackBar { Location = new Point(100, 40), Width = 300, Maximum = 155, TickStyle = TickStyle.None };
+            trackColorOpacity = new DSkinTrackBar { Location = new Point(100, 40), Width = 300, Maximum = 155, TickStyle = TickStyle.None };
             foreach (var rdb in new[] { rdbColorUser, rdbColorPic, rdbColorPicHeader, rdbColorPicBtm }) rdb.CheckedChanged += new EventHandler(rdbColorUser_CheckedChanged);
-            rdbColorOpacity.ValueChanged += new EventHandler(rdbColorOpacity_ValueChanged);
-            dSkinPanel7 = NewPanel(0, 90, dSkinLabel11, rdbColorUser, rdbColorPic, rdbColorPicHeader, rdbColorPicBtm, dSkinLabel12, rdbColorOpacity);
+            trackColorOpacity.ValueChanged += new EventHandler(trackColorOpacity_ValueChanged);
+            dSkinPanel7 = NewPanel(0, 90, dSkinLabel11, rdbColorUser, rdbColorPic, rdbColorPicHeader, rdbColorPicBtm, dSkinLabel12, trackColorOpacity);
             dSkinTabPage7.Controls.Add(dSkinPanel7);
 
             // Software settings: proxy, listening, update, lyrics, about.
@@ -453,9 +453,9 @@ namespace MiviVio
             btnVolume = NewDuiButton("静音", 880, 16, 45);
             btnVolume.NormalImage = Resources.sound;
             btnVolume.MouseClick += new DSkin.DuiMouseEventHandler(btnVolume_MouseClick);
-            panelVolume = new DSkinTrackBar { AutoSize = false, Location = new Point(928, 16), Size = new Size(68, 28), Maximum = 100, TickStyle = TickStyle.None, Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            panelVolume.ValueChanged += new EventHandler(panelVolume_ValueChanged);
-            panelBtm.Controls.AddRange(new Control[] { picSong, btnPriv, btnPlay, btnNext, timeProgress, labSongName, labTime, labPlayMode, btnChangeMode, btnVolume, panelVolume });
+            trackVolume = new DSkinTrackBar { AutoSize = false, Location = new Point(928, 16), Size = new Size(68, 28), Maximum = 100, TickStyle = TickStyle.None, Anchor = AnchorStyles.Top | AnchorStyles.Right };
+            trackVolume.ValueChanged += new EventHandler(trackVolume_ValueChanged);
+            panelBtm.Controls.AddRange(new Control[] { picSong, btnPriv, btnPlay, btnNext, timeProgress, labSongName, labTime, labPlayMode, btnChangeMode, btnVolume, trackVolume });
 
             // The form.
             ClientSize = new Size(1000, 640);

@@ -94,7 +94,7 @@ namespace MiviVio
             Search();
         }
 
-        private void copyNameMenuItem_Click(object sender, EventArgs e)
+        private void copyMenuItem_Click(object sender, EventArgs e)
         {
             var item = ((ToolStripMenuItem)sender);
             // With no row selected, or only the no-result row shown, there is nothing to act on.
@@ -152,7 +152,7 @@ namespace MiviVio
                 Clipboard.SetText(copystring);
         }
 
-        private void downFlacMenuItem_Click(object sender, EventArgs e)
+        private void downMenuItem_Click(object sender, EventArgs e)
         {
             var item = ((ToolStripMenuItem)sender);
             // Only the no-result row shown means there is nothing to queue.
@@ -281,11 +281,11 @@ namespace MiviVio
                     FileName = GetSongName(srResult, param.szFilename),
                     UserPause = false
                 };
-                // This row pairs with the _list entry appended next, so a failure above adds
+                // This row pairs with the _tasks entry appended next, so a failure above adds
                 // neither. timerDown_Tick addresses a row and a list entry by the same index, so
                 // both must always be added and removed together and in the same order.
                 myDowngrid.Rows.Add(srResult.Artist + "-" + srResult.SongName, "0 KB/s", "排队中");
-                _list.Add(taskInfo);
+                _tasks.Add(taskInfo);
                 // A Noitem status in timerDown_Tick stops the timer, so each new task restarts it.
                 if (!timerDown.Enabled)
                 {
@@ -496,41 +496,41 @@ namespace MiviVio
         /// </summary>
         private void timerDown_Tick(object sender, EventArgs e)
         {
-            if (_list == null || _list.Count <= 0) return;
+            if (_tasks == null || _tasks.Count <= 0) return;
             // First pass: start tasks until _downNum reaches txtDownMax. Paused tasks are skipped,
             // and a task already reported as downloading is not started again.
-            if (_downNum < (int)txtDownMax.Value && _list.Count > 0)
+            if (_downNum < (int)txtDownMax.Value && _tasks.Count > 0)
             {
-                for (int i = 0; i < _list.Count; i++)
+                for (int i = 0; i < _tasks.Count; i++)
                 {
                     if (_downNum >= txtDownMax.Value) break;
-                    if (i >= _list.Count) break;
-                    if (_list[i].UserPause) continue;//手动停止跳过
-                    var p = _list[i].TaskIntPtr;
-                    var info = _list[i].DwDownTaskInfo;
+                    if (i >= _tasks.Count) break;
+                    if (_tasks[i].UserPause) continue;//手动停止跳过
+                    var p = _tasks[i].TaskIntPtr;
+                    var info = _tasks[i].DwDownTaskInfo;
                     Xl.XL_QueryTaskInfoEx(p, info);
                     if (info.stat != Xl.DownTaskStatus.TscDownload)
                     {
-                        if (Xl.XL_StartTask(_list[i].TaskIntPtr))
+                        if (Xl.XL_StartTask(_tasks[i].TaskIntPtr))
                         {
                             _downNum++;
                         }
                     }
                 }
             }
-            var num = _downNum + _list.Count(t => t.UserPause);//暂停数量
+            var num = _downNum + _tasks.Count(t => t.UserPause);//暂停数量
             // When every entry is paused nothing can be downloading, so the running count is reset
             // to 0.
-            if (_list.Count(t => t.UserPause) == _list.Count)//全部是暂停
+            if (_tasks.Count(t => t.UserPause) == _tasks.Count)//全部是暂停
             {
                 _downNum = 0;
             }
-            // The loop bound is the smaller of _list.Count and num. For example, with _downNum 2,
+            // The loop bound is the smaller of _tasks.Count and num. For example, with _downNum 2,
             // one paused task and 10 entries, only indices 0 to 2 are polled.
-            for (var i = 0; i < (_list.Count > num ? num : _list.Count); i++)
+            for (var i = 0; i < (_tasks.Count > num ? num : _tasks.Count); i++)
             {
                 if (_downNum < 0) break;
-                var task = _list[i];
+                var task = _tasks[i];
                 var p = task.TaskIntPtr;
                 var info = task.DwDownTaskInfo;
                 Xl.XL_QueryTaskInfoEx(p, info);
@@ -563,7 +563,7 @@ namespace MiviVio
                         });
                         break;
                     case Xl.DownTaskStatus.TscComplete:
-                        // The finished entry is removed from _list and its row from myDowngrid at
+                        // The finished entry is removed from _tasks and its row from myDowngrid at
                         // this same index inside the delegate below. The loop therefore steps back
                         // one to visit the entry that moves into this slot. Decrementing _downNum
                         // frees a download slot for the next tick.
@@ -598,11 +598,11 @@ namespace MiviVio
                                             ? (downinfo.ulTotalsize / 1024) + "Kb"
                                             : (downinfo.ulTotalsize / 1048576) + "M",
                                         data.OriginalFolder);
-                                    // The engine task is released and dropped from _list before
+                                    // The engine task is released and dropped from _tasks before
                                     // tagging; ChangeId3 works only from the captured TaskInfo on
                                     // a pool thread.
                                     Xl.XL_ReleaseTask(data.TaskIntPtr);
-                                    _list.Remove(data);
+                                    _tasks.Remove(data);
                                     myDowngrid.Rows.RemoveAt(index);
                                     ThreadPool.QueueUserWorkItem(delegate
                                     {
@@ -930,9 +930,9 @@ namespace MiviVio
             if (!_isInit) ChangeBackColor();
         }
 
-        private void rdbColorOpacity_ValueChanged(object sender, EventArgs e)
+        private void trackColorOpacity_ValueChanged(object sender, EventArgs e)
         {
-            Settings.Default.ColorOpacity = rdbColorOpacity.Value;
+            Settings.Default.ColorOpacity = trackColorOpacity.Value;
 
             Settings.Default.Save();
             if (!_isInit) ChangeBackColor();

@@ -133,37 +133,37 @@ namespace MiviVio
         #region 下载
 
         //下载失败:先换备用地址重试,仍失败则删除任务
-        private void DownloadFailed(TaskInfo list, int i)
+        private void DownloadFailed(TaskInfo task, int i)
         {
             myDowngrid.Rows[i].Cells[2].Value = "下载失败";
             // If the task cannot be stopped, it is left as it is, with the row showing the failed
             // status.
-            if (!Xl.XL_StopTask(list.TaskIntPtr))
+            if (!Xl.XL_StopTask(task.TaskIntPtr))
             {
                 return;
             }
 
             // Already on the backup address, this is the second failure, so the task, its temp
             // file and its row are removed.
-            if (list.TaskParam.szTaskUrl == list.SrResult.CopyUrl)
+            if (task.TaskParam.szTaskUrl == task.SrResult.CopyUrl)
             {
-                Xl.XL_DeleteTask(list.TaskIntPtr);
-                Xl.XL_DelTempFile(list.TaskParam);
+                Xl.XL_DeleteTask(task.TaskIntPtr);
+                Xl.XL_DelTempFile(task.TaskParam);
                 myDowngrid.Rows[i].Cells[2].Value = "已删除";
-                AddLog(list.DwDownTaskInfo.fail_code.ToString());
+                AddLog(task.DwDownTaskInfo.fail_code.ToString());
                 _downNum--;
                 // The task list and the grid rows are removed together to keep index i matching in
                 // both, and callers must not reuse i afterwards.
-                _list.Remove(list);
+                _tasks.Remove(task);
                 myDowngrid.Rows.RemoveAt(i);
             }
             else
             {
                 // On the first failure the task is recreated on the backup address. A later
                 // failure then reaches the delete branch above.
-                list.TaskParam.szTaskUrl = list.SrResult.CopyUrl;
-                list.TaskIntPtr = Xl.XL_CreateTask(list.TaskParam);
-                Xl.XL_StartTask(list.TaskIntPtr);
+                task.TaskParam.szTaskUrl = task.SrResult.CopyUrl;
+                task.TaskIntPtr = Xl.XL_CreateTask(task.TaskParam);
+                Xl.XL_StartTask(task.TaskIntPtr);
             }
         }
 
@@ -184,28 +184,28 @@ namespace MiviVio
             myDowngrid.Rows[i].Cells[2].Value = (int)(info.fPercent * 100f) + "%";
         }
 
-        private void DownloadCompleted(TaskInfo list, int i)
+        private void DownloadCompleted(TaskInfo task, int i)
         {
             myDowngrid.Rows[i].Cells[2].Value = "下载完毕";
-            _list.Remove(list);
+            _tasks.Remove(task);
             myDowngrid.Rows.RemoveAt(i);
         }
 
-        private void QueueChangeId3(TaskInfo list)
+        private void QueueChangeId3(TaskInfo task)
         {
             // Tagging runs on a pool thread so the form stays responsive during file I/O.
-            ThreadPool.QueueUserWorkItem(state => ChangeId3AndDeleteCover(list));
+            ThreadPool.QueueUserWorkItem(state => ChangeId3AndDeleteCover(task));
         }
 
         //写入标签后删除封面临时文件
-        private void ChangeId3AndDeleteCover(TaskInfo list)
+        private void ChangeId3AndDeleteCover(TaskInfo task)
         {
-            ChangeId3(list);
+            ChangeId3(task);
             try
             {
                 // This runs only after ChangeId3 returns. If ChangeId3 throws, the exception is
                 // not caught here and the cover file stays.
-                File.Delete(Path.Combine(list.OriginalFolder, list.SrResult.SongId + ".jpg"));
+                File.Delete(Path.Combine(task.OriginalFolder, task.SrResult.SongId + ".jpg"));
             }
             catch (Exception ex)
             {

@@ -30,7 +30,7 @@ namespace MiviVio
             // non-numeric parts, throw here.
             string[] color = Properties.Settings.Default.UserColor.Split(',');
             Color c = Color.FromArgb(Convert.ToInt32(color[0]), Convert.ToInt32(color[1]), Convert.ToInt32(color[2]));
-            timeProgress.BackColor = panelVolume.BackColor = dSkinDragBar.BackColor = System.Drawing.Color.Transparent;
+            timeProgress.BackColor = trackVolume.BackColor = dSkinDragBar.BackColor = System.Drawing.Color.Transparent;
             this.panelBtm.BackColor = Color.FromArgb(Properties.Settings.Default.ColorOpacity, c.R, c.G, c.B);
             this.dSkinTabBar1.BackColor = Color.FromArgb(Properties.Settings.Default.ColorOpacity, c.R, c.G, c.B);
             foreach (var tab in dSkinTabBar1.Items)
@@ -213,16 +213,16 @@ namespace MiviVio
         /// <summary>
         /// 音量条改变事件
         /// </summary>
-        private void panelVolume_ValueChanged(object sender, EventArgs e)
+        private void trackVolume_ValueChanged(object sender, EventArgs e)
         {
-            // Setting panelVolume.Value to 0 while muting raises this event. This guard stops that
+            // Setting trackVolume.Value to 0 while muting raises this event. This guard stops that
             // 0 from overwriting _currentVolume, which must keep the level to restore when
             // unmuting.
             if (_isSilent)
             {
                 return;
             }
-            int value = panelVolume.Value;
+            int value = trackVolume.Value;
             try
             {
                 // The slider runs 0–100 and BASS_ATTRIB_VOL takes 0.0–1.0, so a value of 75
@@ -248,11 +248,11 @@ namespace MiviVio
                 //前往静音（音量至0）
                 if (Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, 0))
                 {
-                    // _isSilent must be set before panelVolume.Value is changed, because that
-                    // assignment re-enters panelVolume_ValueChanged. The flag makes that call
+                    // _isSilent must be set before trackVolume.Value is changed, because that
+                    // assignment re-enters trackVolume_ValueChanged. The flag makes that call
                     // return early.
                     _isSilent = true;
-                    panelVolume.Value = 0;
+                    trackVolume.Value = 0;
                     btnVolume.NormalImage = Properties.Resources.sound_2;
                     btnVolume.HoverImage = Properties.Resources.sound_2hover;
                     btnVolume.PressedImage = Properties.Resources.soundhover;
@@ -266,7 +266,7 @@ namespace MiviVio
                     // Clearing _isSilent first lets the ValueChanged raised by the next line run
                     // normally. It then re-applies the same _currentVolume.
                     _isSilent = false;
-                    panelVolume.Value = _currentVolume;
+                    trackVolume.Value = _currentVolume;
                     btnVolume.NormalImage = Properties.Resources.sound;
                     btnVolume.HoverImage = Properties.Resources.soundhover;
                     btnVolume.PressedImage = Properties.Resources.sound_2hover;

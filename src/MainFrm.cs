@@ -23,7 +23,7 @@ namespace MiviVio
         /// <summary>
         /// Download tasks kept by the form.
         /// </summary>
-        private readonly List<TaskInfo> _list = new List<TaskInfo>();
+        private readonly List<TaskInfo> _tasks = new List<TaskInfo>();
         private int _downNum;
         private List<SongResult> _srList = new List<SongResult>();
         /// <summary>
@@ -66,7 +66,7 @@ namespace MiviVio
         private DuiButton btnPlay;
         private DuiButton btnPriv;
         private DSkinTrackBar timeProgress;
-        private DSkinTrackBar panelVolume;
+        private DSkinTrackBar trackVolume;
         private DSkinDragBar dSkinDragBar;
         private DSkinTabControl myMainTab;
         private DSkinTabBar dSkinTabBar1;
@@ -176,7 +176,7 @@ namespace MiviVio
         private DSkinRadioButton rdbColorPicBtm;
         private DSkinLabel dSkinLabel11;
         private DSkinRadioButton rdbColorPic;
-        private DSkinTrackBar rdbColorOpacity;
+        private DSkinTrackBar trackColorOpacity;
         private DSkinLabel dSkinLabel12;
         private DSkinRadioButton rdbColorPicHeader;
         private DataGridViewTextBoxColumn Column11;
@@ -191,7 +191,7 @@ namespace MiviVio
         private DataGridViewTextBoxColumn dataGridViewTextBoxColumn4;
         private DataGridViewTextBoxColumn dataGridViewTextBoxColumn2;
         private DSkinButton picLogo;
-        private DSkinPanel TxtUsernamePl;
+        private DSkinPanel searchBoxPanel;
         private DSkinTextBox txtSearch;
         private DSkinPanel dSkinPanel9;
         private DSkinButton cmbSelect;
@@ -529,7 +529,7 @@ namespace MiviVio
                 base.BackgroundImage = Image.FromFile(MiviVio.Properties.Settings.Default.BackImagePath);
             }
             _currentVolume = MiviVio.Properties.Settings.Default.LastVolume;
-            panelVolume.Value = _currentVolume;
+            trackVolume.Value = _currentVolume;
             _playMode = MiviVio.Properties.Settings.Default.LastPlayMode;
             InitPlayMode();
 
@@ -584,7 +584,7 @@ namespace MiviVio
             rdbColorPic.Checked = MiviVio.Properties.Settings.Default.MainColorMode == 1;
             rdbColorPicHeader.Checked = MiviVio.Properties.Settings.Default.MainColorMode == 2;
             rdbColorPicBtm.Checked = MiviVio.Properties.Settings.Default.MainColorMode == 3;
-            rdbColorOpacity.Value = MiviVio.Properties.Settings.Default.ColorOpacity;
+            trackColorOpacity.Value = MiviVio.Properties.Settings.Default.ColorOpacity;
             chbCopy.Checked = MiviVio.Properties.Settings.Default.CopySetting;
             chbUpdate.Checked = MiviVio.Properties.Settings.Default.UpdateSetting;
             chbEnableLrc.Checked = MiviVio.Properties.Settings.Default.EnableLrc;

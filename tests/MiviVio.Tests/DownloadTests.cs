@@ -33,7 +33,7 @@ namespace MiviVio.Tests
 
         private static List<TaskInfo> Tasks(Window w)
         {
-            return w.Ui(() => w.Get<List<TaskInfo>>("_list").ToList());
+            return w.Ui(() => w.Get<List<TaskInfo>>("_tasks").ToList());
         }
 
         /// <summary>Runs the download timer's tick by hand until the list holds at most that many rows.</summary>

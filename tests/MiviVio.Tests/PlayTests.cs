@@ -189,7 +189,7 @@ namespace MiviVio.Tests
             {
                 SearchAndPlay(w, "wy", "river", 0);
                 w.WaitFor(() => Playing(w) == "Chen Bo - River Song");
-                var volume = w.Get<DSkinTrackBar>("panelVolume");
+                var volume = w.Get<DSkinTrackBar>("trackVolume");
                 w.Ui(() => volume.Value = 30);
                 Assert.Equal(30, w.Get<int>("_currentVolume"));
                 Press(w, "btnVolume");

@@ -65,7 +65,7 @@ namespace MiviVio.Tests
                 w.Click("downQuickMenuItem");
                 w.Click("copyNameMenuItem");
                 w.Raise(w.Get<PictureBox>("picSong"), "OnClick", System.EventArgs.Empty);
-                Assert.Empty(w.Get<System.Collections.Generic.List<TaskInfo>>("_list"));
+                Assert.Empty(w.Get<System.Collections.Generic.List<TaskInfo>>("_tasks"));
                 Search(w, "Evening");
                 WaitRows(w, "1|Lin Yu|Evening Rain|First Light|2|192K");
                 Search(w, "nothing like this");

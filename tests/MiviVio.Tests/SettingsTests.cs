@@ -112,7 +112,7 @@ namespace MiviVio.Tests
                 w.Ui(() => w.Get<DSkinRadioButton>("rdbColorPicBtm").Checked = true);
                 Assert.Equal(Color.FromArgb(100, 0, 0, 255), bottom.BackColor);
                 Assert.Equal(3, Properties.Settings.Default.MainColorMode);
-                w.Ui(() => w.Get<DSkinTrackBar>("rdbColorOpacity").Value = 40);
+                w.Ui(() => w.Get<DSkinTrackBar>("trackColorOpacity").Value = 40);
                 Assert.Equal(Color.FromArgb(40, 0, 0, 255), bottom.BackColor);
                 Assert.Equal(Color.FromArgb(90, 0, 0, 255), tab.HoverColor);
                 Assert.Equal(Color.FromArgb(140, 0, 0, 255), tab.PressColor);

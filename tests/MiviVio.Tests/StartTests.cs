@@ -15,7 +15,7 @@ namespace MiviVio.Tests
                 Assert.Equal(5m, w.Get<DSkinNumericUpDown>("txtDownMax").Value);
                 Assert.True(w.Get<DSkinRadioButton>("rdbDownUser").Checked);
                 Assert.Equal("%NAME%", w.Get<DSkinTextBox>("txtNameType").Text);
-                Assert.Equal(40, w.Get<DSkinTrackBar>("panelVolume").Value);
+                Assert.Equal(40, w.Get<DSkinTrackBar>("trackVolume").Value);
                 Assert.True(w.Get<DSkinRadioButton>("rdbListen128").Checked);
                 Assert.Equal("Music", w.Get<DSkinTextBox>("txtDownBase").Text);
                 Assert.Equal(new Size(16, 14), w.Ui(() => w.Get<DSkinTabItem>("tabSearch").Image.Size));
