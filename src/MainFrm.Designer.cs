@@ -30,33 +30,25 @@ namespace MiviVio
 
         private void pauseTaskMenu_Click(object sender, EventArgs e)
         {
-            foreach (DataGridViewRow obj2 in myDowngrid.SelectedRows)
+            foreach (DataGridViewRow row in myDowngrid.SelectedRows)
             {
-                MethodInvoker invoker2 = null;
-                int index = obj2.Cells[0].RowIndex;
+                int index = row.Index;
                 if (index < _tasks.Count)
                 {
                     TaskInfo info = _tasks[index];
                     if (info.TaskIntPtr != IntPtr.Zero)
                     {
-                        IntPtr taskIntPtr = info.TaskIntPtr;
-                        Xl.DownTaskInfo dwDownTaskInfo = info.DwDownTaskInfo;
-                        Xl.XL_QueryTaskInfoEx(taskIntPtr, dwDownTaskInfo);
-                        if (dwDownTaskInfo.stat == Xl.DownTaskStatus.TscDownload)
+                        Xl.XL_QueryTaskInfoEx(info.TaskIntPtr, info.DwDownTaskInfo);
+                        if (info.DwDownTaskInfo.stat == Xl.DownTaskStatus.TscDownload)
                         {
                             Xl.XL_StopTask(info.TaskIntPtr);
                             _downNum--;
                         }
                         info.UserPause = true;
-                        DSkinDataGridView grid = this.myDowngrid;
-                        if (invoker2 == null)
+                        ControlThreadSafe(myDowngrid, delegate
                         {
-                            invoker2 = delegate
-                            {
-                                SetDownloadPaused(index);
-                            };
-                        }
-                        ControlThreadSafe(grid, invoker2);
+                            SetDownloadPaused(index);
+                        });
                     }
                 }
             }
@@ -64,32 +56,24 @@ namespace MiviVio
 
         private void resumeTaskMenu_Click(object sender, EventArgs e)
         {
-            foreach (DataGridViewRow obj2 in myDowngrid.SelectedRows)
+            foreach (DataGridViewRow row in myDowngrid.SelectedRows)
             {
-                MethodInvoker invoker2 = null;
-                int index = obj2.Cells[0].RowIndex;
+                int index = row.Index;
                 if (index < _tasks.Count)
                 {
                     TaskInfo info = _tasks[index];
                     if (info.TaskIntPtr != IntPtr.Zero)
                     {
-                        IntPtr taskIntPtr = info.TaskIntPtr;
-                        Xl.DownTaskInfo dwDownTaskInfo = info.DwDownTaskInfo;
-                        Xl.XL_QueryTaskInfoEx(taskIntPtr, dwDownTaskInfo);
-                        if (dwDownTaskInfo.stat == Xl.DownTaskStatus.TscPause && Xl.XL_StartTask(info.TaskIntPtr))
+                        Xl.XL_QueryTaskInfoEx(info.TaskIntPtr, info.DwDownTaskInfo);
+                        if (info.DwDownTaskInfo.stat == Xl.DownTaskStatus.TscPause && Xl.XL_StartTask(info.TaskIntPtr))
                         {
                             _downNum++;
                         }
                         info.UserPause = false;
-                        DSkinDataGridView grid = this.myDowngrid;
-                        if (invoker2 == null)
+                        ControlThreadSafe(myDowngrid, delegate
                         {
-                            invoker2 = delegate
-                            {
-                                SetDownloadReady(index);
-                            };
-                        }
-                        ControlThreadSafe(grid, invoker2);
+                            SetDownloadReady(index);
+                        });
                     }
                 }
             }
@@ -97,10 +81,9 @@ namespace MiviVio
 
         private void deleteTaskMenu_Click(object sender, EventArgs e)
         {
-            foreach (DataGridViewRow obj2 in myDowngrid.SelectedRows)
+            foreach (DataGridViewRow row in myDowngrid.SelectedRows)
             {
-                MethodInvoker invoker = null;
-                int index = obj2.Cells[0].RowIndex;
+                int index = row.Index;
                 if (index < _tasks.Count)
                 {
                     TaskInfo info = _tasks[index];
@@ -114,15 +97,10 @@ namespace MiviVio
                         Xl.XL_DeleteTask(info.TaskIntPtr);
                         Xl.XL_DelTempFile(info.TaskParam);
                         _tasks.Remove(info);
-                        DSkinDataGridView grid = this.myDowngrid;
-                        if (invoker == null)
+                        ControlThreadSafe(myDowngrid, delegate
                         {
-                            invoker = delegate
-                            {
-                                RemoveDownloadRow(index);
-                            };
-                        }
-                        ControlThreadSafe(grid, invoker);
+                            RemoveDownloadRow(index);
+                        });
                     }
                 }
             }
@@ -134,19 +112,19 @@ namespace MiviVio
             {
                 return;
             }
-            string str = myDownHistory.Rows[e.RowIndex].Cells[3].Value.ToString();
-            if (System.IO.Directory.Exists(str))
+            string folder = myDownHistory.Rows[e.RowIndex].Cells[3].Value.ToString();
+            if (System.IO.Directory.Exists(folder))
             {
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("Explorer.exe")
                 {
-                    Arguments = "\"" + str + "\""
+                    Arguments = "\"" + folder + "\""
                 });
             }
         }
 
         private void cmbSelect_Click(object sender, EventArgs e)
         {
-            musicMenu.Show(btnSelect, new Point(-1, 0x18));
+            musicMenu.Show(btnSelect, new Point(-1, 24));
         }
 
         private void chbEnableLrc_CheckedChanged(object sender, EventArgs e)

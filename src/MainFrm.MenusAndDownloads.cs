@@ -506,9 +506,8 @@ namespace MiviVio
                     if (_downNum >= txtDownMax.Value) break;
                     if (i >= _tasks.Count) break;
                     if (_tasks[i].UserPause) continue;//手动停止跳过
-                    var p = _tasks[i].TaskIntPtr;
                     var info = _tasks[i].DwDownTaskInfo;
-                    Xl.XL_QueryTaskInfoEx(p, info);
+                    Xl.XL_QueryTaskInfoEx(_tasks[i].TaskIntPtr, info);
                     if (info.stat != Xl.DownTaskStatus.TscDownload)
                     {
                         if (Xl.XL_StartTask(_tasks[i].TaskIntPtr))
@@ -531,9 +530,8 @@ namespace MiviVio
             {
                 if (_downNum < 0) break;
                 var task = _tasks[i];
-                var p = task.TaskIntPtr;
                 var info = task.DwDownTaskInfo;
-                Xl.XL_QueryTaskInfoEx(p, info);
+                Xl.XL_QueryTaskInfoEx(task.TaskIntPtr, info);
                 // The delegates capture this copy rather than i, because i is decremented on
                 // completion and then advanced again by the loop.
                 var index = i;
@@ -580,35 +578,33 @@ namespace MiviVio
                             }
                             try
                                 {
-                                    var data = task;
                                     myDowngrid.Rows[index].Cells[1].Value = info.def_bytes_rate / 1024 + " KB/s";
                                     myDowngrid.Rows[index].Cells[2].Value = "下载完毕";
-                                    var ptr = data.TaskIntPtr;
-                                    var downinfo = data.DwDownTaskInfo;
+                                    var downinfo = task.DwDownTaskInfo;
                                     // Queried again for the final ulTotalsize. History shows whole
                                     // KB below 1048576 bytes and whole MB from there up, e.g.
                                     // 5,500,000 bytes is shown as "5M".
-                                    Xl.XL_QueryTaskInfoEx(ptr, downinfo);
+                                    Xl.XL_QueryTaskInfoEx(task.TaskIntPtr, downinfo);
 
                                     //下载历史
                                     myDownHistory.Rows.Add(
                                         DateTime.Now.ToString(),
-                                        data.SrResult.Artist + " - " + data.SrResult.SongName,
+                                        task.SrResult.Artist + " - " + task.SrResult.SongName,
                                         downinfo.ulTotalsize < 1048576
                                             ? (downinfo.ulTotalsize / 1024) + "Kb"
                                             : (downinfo.ulTotalsize / 1048576) + "M",
-                                        data.OriginalFolder);
+                                        task.OriginalFolder);
                                     // The engine task is released and dropped from _tasks before
                                     // tagging; ChangeId3 works only from the captured TaskInfo on
                                     // a pool thread.
-                                    Xl.XL_ReleaseTask(data.TaskIntPtr);
-                                    _tasks.Remove(data);
+                                    Xl.XL_ReleaseTask(task.TaskIntPtr);
+                                    _tasks.Remove(task);
                                     myDowngrid.Rows.RemoveAt(index);
                                     ThreadPool.QueueUserWorkItem(delegate
                                     {
-                                        ChangeId3(data);
+                                        ChangeId3(task);
 
-                                        AddLog("下载成功：" + data.SrResult.Artist + " - " + data.SrResult.SongName);
+                                        AddLog("下载成功：" + task.SrResult.Artist + " - " + task.SrResult.SongName);
                                     });
 
                                 }
@@ -725,16 +721,16 @@ namespace MiviVio
                         TagLib.Tag tag1;
                         if (Path.GetExtension(newFile) == ".ape")
                         {
-                            tag1 = (TagLib.Ape.Tag)f.GetTag(TagLib.TagTypes.Ape, true);
+                            tag1 = f.GetTag(TagLib.TagTypes.Ape, true);
                         }
                         else if (Path.GetExtension(newFile) == ".flac")
                         {
-                            tag1 = (TagLib.Flac.Metadata)f.GetTag(TagLib.TagTypes.FlacMetadata, true);
+                            tag1 = f.GetTag(TagLib.TagTypes.FlacMetadata, true);
                         }
 
                         else
                         {
-                            tag1 = (TagLib.Id3v2.Tag)f.GetTag(TagLib.TagTypes.Id3v2, true);
+                            tag1 = f.GetTag(TagLib.TagTypes.Id3v2, true);
                         }
                         #region 图片
                         try

@@ -201,13 +201,13 @@ namespace MiviVio
         private void timeProgress_MouseUp(object sender, MouseEventArgs e)
         {
             this._isDrag = false;
-            double process = timeProgress.Value;
+            double progress = timeProgress.Value;
             long length = Bass.BASS_ChannelGetLength(_stream);
             double len = Bass.BASS_ChannelBytes2Seconds(_stream, length);
             // The position is computed in seconds, and the double overload of
             // BASS_ChannelSetPosition takes seconds. With Value 250 of 1000 on a 200 s track, this
             // seeks to 50 s.
-            double pos = process * len / timeProgress.Maximum;
+            double pos = progress * len / timeProgress.Maximum;
             Bass.BASS_ChannelSetPosition(_stream, pos);
         }
         /// <summary>
@@ -227,7 +227,7 @@ namespace MiviVio
             {
                 // The slider runs 0–100 and BASS_ATTRIB_VOL takes 0.0–1.0, so a value of 75
                 // becomes 0.75. _currentVolume only changes when BASS accepts the new level.
-                if (Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, value / (float)100))
+                if (Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, value / 100f))
                 {
                     _currentVolume = value;
                 }
@@ -261,7 +261,7 @@ namespace MiviVio
             else
             {
                 //关闭静音
-                if (Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, _currentVolume / (float)100))
+                if (Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, _currentVolume / 100f))
                 {
                     // Clearing _isSilent first lets the ValueChanged raised by the next line run
                     // normally. It then re-applies the same _currentVolume.

@@ -287,9 +287,9 @@ namespace MiviVio
             try
             {
                 BassNet.Registration("registered-user@example.com", "YOUR-BASS-REGISTRATION-KEY");
-                // -1 selects the default output device and 0xac44 is 44100 Hz. The form handle is
+                // -1 selects the default output device and the rate is 44100 Hz. The form handle is
                 // the window BASS is bound to.
-                if (Bass.BASS_Init(-1, 0xac44, BASSInit.BASS_DEVICE_DEFAULT, base.Handle))
+                if (Bass.BASS_Init(-1, 44100, BASSInit.BASS_DEVICE_DEFAULT, base.Handle))
                 {
                     BASS_INFO lpinfo = new BASS_INFO();
                     Bass.BASS_GetInfo(lpinfo);
@@ -329,23 +329,23 @@ namespace MiviVio
                 long length = Bass.BASS_ChannelGetLength(_stream);
                 // The multiplication is done in long so large byte counts do not overflow. For
                 // example, Maximum 1000 at byte 2,000,000 of 8,000,000 gives 250.
-                long num3 = (timeProgress.Maximum * pos) / length;
+                long progress = (timeProgress.Maximum * pos) / length;
                 if (!_isDrag)
                 {
-                    timeProgress.Value = (int)num3;
-                    double num4 = Bass.BASS_ChannelBytes2Seconds(_stream, length);
-                    double num5 = Bass.BASS_ChannelBytes2Seconds(_stream, pos);
-                    labTime.Text = Utils.FixTimespan(num5, "MMSS") + "/" + Utils.FixTimespan(num4, "MMSS");
+                    timeProgress.Value = (int)progress;
+                    double total = Bass.BASS_ChannelBytes2Seconds(_stream, length);
+                    double now = Bass.BASS_ChannelBytes2Seconds(_stream, pos);
+                    labTime.Text = Utils.FixTimespan(now, "MMSS") + "/" + Utils.FixTimespan(total, "MMSS");
                     // A positive LrcTime makes lines light up earlier than the audio; a negative
                     // one makes them later.
-                    _current = num5 + MiviVio.Properties.Settings.Default.LrcTime;
+                    _current = now + MiviVio.Properties.Settings.Default.LrcTime;
                     ControlThreadSafe(myLrcPanel, delegate
                     {
                         try
                         {
                             if (_times != null)
                             {
-                                int num = 0;
+                                int shift = 0;
                                 // Finds the line with _times[i] <= _current < _times[i + 1]. The
                                 // last control has no following time, so it is never matched here.
                                 for (int i = 0; i < myLrcPanel.Controls.Count; i++)
@@ -355,7 +355,7 @@ namespace MiviVio
                                         _currentLabelIndex = i;
                                         // This is the vertical shift that centres line i in the
                                         // panel. It stays 0 when no line matched.
-                                        num = (myLrcPanel.Height / 2) - (myLrcPanel.Controls[i].Height / 2) - myLrcPanel.Controls[i].Top;
+                                        shift = (myLrcPanel.Height / 2) - (myLrcPanel.Controls[i].Height / 2) - myLrcPanel.Controls[i].Top;
                                         break;
                                     }
                                 }
@@ -369,7 +369,7 @@ namespace MiviVio
                                 // A shift of 0 means nothing is moved, so colours and fonts for
                                 // lines other than the first are only refreshed when the panel
                                 // scrolls.
-                                if (num != 0)
+                                if (shift != 0)
                                 {
                                     for (int j = 0; j < myLrcPanel.Controls.Count; j++)
                                     {
@@ -387,11 +387,11 @@ namespace MiviVio
                                             }
                                             // Downward shifts, and upward shifts of more than 120
                                             // px, jump the full distance. An upward shift of up to
-                                            // 120 px with EnableLrc on moves num / (10 - LrcSpeed)
-                                            // per tick instead. For example, num -60 with LrcSpeed
+                                            // 120 px with EnableLrc on moves shift / (10 - LrcSpeed)
+                                            // per tick instead. For example, shift -60 with LrcSpeed
                                             // 4 moves 10 px, and later ticks close the rest.
                                             // LrcSpeed must stay below 10.
-                                            myLrcPanel.Controls[j].Location = new Point(myLrcPanel.Controls[j].Location.X, myLrcPanel.Controls[j].Location.Y + ((!((num <= 0) && (Math.Abs(num) <= 120))) ? num : (MiviVio.Properties.Settings.Default.EnableLrc ? (num / (10 - MiviVio.Properties.Settings.Default.LrcSpeed)) : num)));
+                                            myLrcPanel.Controls[j].Location = new Point(myLrcPanel.Controls[j].Location.X, myLrcPanel.Controls[j].Location.Y + ((!((shift <= 0) && (Math.Abs(shift) <= 120))) ? shift : (MiviVio.Properties.Settings.Default.EnableLrc ? (shift / (10 - MiviVio.Properties.Settings.Default.LrcSpeed)) : shift)));
                                         }
                                     }
                                 }
@@ -399,7 +399,6 @@ namespace MiviVio
                         }
                         catch (Exception)
                         {
-                            Console.Write("");
                         }
                     });
                 }
@@ -472,7 +471,7 @@ namespace MiviVio
                 {
                     // The stored volume runs 0 to 100 and BASS expects 0.0 to 1.0, so 50 becomes
                     // 0.5.
-                    Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, ((float)_currentVolume) / 100f);
+                    Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, _currentVolume / 100f);
                 }
                 catch (Exception exception)
                 {
@@ -599,8 +598,7 @@ namespace MiviVio
             // Pre-fills the search box from the clipboard at start-up when that option is on.
             if (chbCopy.Checked)
             {
-                string text = Clipboard.GetText();
-                txtSearch.Text = text;
+                txtSearch.Text = Clipboard.GetText();
             }
             base.ActiveControl = txtSearch;
             txtSearch.Focus();

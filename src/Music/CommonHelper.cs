@@ -35,7 +35,7 @@ namespace MiviVio.Music
                 Uri uri = new Uri(url);
 
                 var httpWebRequest = (HttpWebRequest)WebRequest.Create(uri);
-                if (UseProxy == true)
+                if (UseProxy)
                 {
                     var proxy = new WebProxy("http://" + ProxyIp + ":" + ProxyPort);
 
@@ -146,7 +146,7 @@ namespace MiviVio.Music
             // or later is installed.
             using (RegistryKey ndpKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full\\"))
             {
-                return ndpKey != null && !(Convert.ToInt32(ndpKey.GetValue("Release")) < 378389) ? true : false;
+                return ndpKey != null && !(Convert.ToInt32(ndpKey.GetValue("Release")) < 378389);
             }
         }
     }

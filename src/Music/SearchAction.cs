@@ -45,7 +45,7 @@ namespace MiviVio.Music
                 foreach (var songResult in list)
                 {
                     Console.WriteLine(songResult.SongName);
-                };
+                }
             return list;
         }
 
