@@ -65,15 +65,15 @@ namespace MiviVio.Music
         }
 
         //获取HTML或URL响应
-        public static string GetHtmlUrl(string url, string reffer = "", string agent = "")
+        public static string GetHtmlUrl(string url, string referer = "", string agent = "")
         {
             try
             {
                 Uri uri = new Uri(url);
                 var httpWebRequest = (HttpWebRequest)WebRequest.Create(uri);
-                if (!string.IsNullOrEmpty(reffer))
+                if (!string.IsNullOrEmpty(referer))
                 {
-                    httpWebRequest.Referer = reffer;
+                    httpWebRequest.Referer = referer;
                 }
                 httpWebRequest.Method = "GET";
                 // This method reads no body. It returns the final address after any redirects,
@@ -102,10 +102,10 @@ namespace MiviVio.Music
                 return "00:00";
             }
             int timeNum = Convert.ToInt32(originalTime);
-            var minite = timeNum / 60;
+            var minute = timeNum / 60;
             var second = timeNum % 60;
 
-            var newTime = minite.ToString(CultureInfo.InvariantCulture).Length == 1 ? "0" + minite : minite.ToString(CultureInfo.InvariantCulture);
+            var newTime = minute.ToString(CultureInfo.InvariantCulture).Length == 1 ? "0" + minute : minute.ToString(CultureInfo.InvariantCulture);
             newTime += ":";
             newTime += second.ToString(CultureInfo.InvariantCulture).Length == 1 ? "0" + second : second.ToString(CultureInfo.InvariantCulture);
             return newTime;
