@@ -580,19 +580,18 @@ namespace MiviVio
                                 {
                                     myDowngrid.Rows[index].Cells[1].Value = info.def_bytes_rate / 1024 + " KB/s";
                                     myDowngrid.Rows[index].Cells[2].Value = "下载完毕";
-                                    var downinfo = task.DwDownTaskInfo;
                                     // Queried again for the final ulTotalsize. History shows whole
                                     // KB below 1048576 bytes and whole MB from there up, e.g.
                                     // 5,500,000 bytes is shown as "5M".
-                                    Xl.XL_QueryTaskInfoEx(task.TaskIntPtr, downinfo);
+                                    Xl.XL_QueryTaskInfoEx(task.TaskIntPtr, info);
 
                                     //下载历史
                                     myDownHistory.Rows.Add(
                                         DateTime.Now.ToString(),
                                         task.SrResult.Artist + " - " + task.SrResult.SongName,
-                                        downinfo.ulTotalsize < 1048576
-                                            ? (downinfo.ulTotalsize / 1024) + "Kb"
-                                            : (downinfo.ulTotalsize / 1048576) + "M",
+                                        info.ulTotalsize < 1048576
+                                            ? (info.ulTotalsize / 1024) + "Kb"
+                                            : (info.ulTotalsize / 1048576) + "M",
                                         task.OriginalFolder);
                                     // The engine task is released and dropped from _tasks before
                                     // tagging; ChangeId3 works only from the captured TaskInfo on
